@@ -1,0 +1,108 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.CompilerServices;
+using Microsoft.AspNetCore.Components.Rendering;
+using MudBlazor;
+
+namespace AlneRa.Blazor.Components.CustomComponents
+{
+    /// <summary>
+    /// Three full-width filled navigation buttons in a centered grid. Each item spans all 12
+    /// columns on extra-small screens, 3 of 12 on medium and 2 of 12 on large.
+    /// </summary>
+    public class HomePageButtons : ComponentBase
+    {
+        /// <summary>
+        /// SVG path markup passed to MudButton's StartIcon. The constants are built once and shared
+        /// by every render.
+        /// </summary>
+        private const string HomeIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 20v-6h4v6h5v-8h3L12 3 2 12h3v8z\"/>";
+        private const string StarIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 17.27 18.18 21l-1.64-7.03L22 9.24l-7.19-.61L12 2 9.19 8.63 2 9.24l5.46 4.73L5.82 21z\"/>";
+        private const string BookIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M18 2H6c-1.1 0-2 .9-2 2v16c0 1.1.9 2 2 2h12c1.1 0 2-.9 2-2V4c0-1.1-.9-2-2-2zM6 4h5v8l-2.5-1.5L6 12V4z\"/>";
+
+        /// <summary>
+        /// Sequence numbers must stay fixed per call site and keep increasing through the method.
+        /// Blazor's diff matches frames by these numbers, so renumbering or reusing one breaks
+        /// updates.
+        /// </summary>
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        {
+            __builder.OpenComponent<MudGrid>(0);
+            // On medium screens, three items at 3 columns fill 9 of 12, and Justify.Center splits
+            // the spare 3 around them.
+            __builder.AddComponentParameter(1, "Justify", RuntimeHelpers.TypeCheck<Justify>(Justify.Center));
+            // ChildContent is a RenderFragment delegate, so the nested items are built only when
+            // the grid renders its content.
+            __builder.AddAttribute(2, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder2) =>
+            {
+                __builder2.OpenComponent<MudItem>(3);
+                __builder2.AddComponentParameter(4, "xs", RuntimeHelpers.TypeCheck<int>(12));
+                __builder2.AddComponentParameter(5, "md", RuntimeHelpers.TypeCheck<int>(3));
+                __builder2.AddComponentParameter(6, "lg", RuntimeHelpers.TypeCheck<int>(2));
+                __builder2.AddAttribute(7, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder3) =>
+                {
+                    __builder3.OpenComponent<MudButton>(8);
+                    __builder3.AddComponentParameter(9, "Href", "/search");
+                    __builder3.AddComponentParameter(10, "Variant", RuntimeHelpers.TypeCheck<Variant>(Variant.Filled));
+                    __builder3.AddComponentParameter(11, "Color", RuntimeHelpers.TypeCheck<Color>(Color.Primary));
+                    __builder3.AddComponentParameter(12, "FullWidth", RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(13, "StartIcon", RuntimeHelpers.TypeCheck<string>(HomeIcon));
+                    __builder3.AddAttribute(14, "ChildContent", (RenderFragment)((__builder4) =>
+                    {
+                        __builder4.AddContent(15, "Artifacts");
+                    }
+                    ));
+                    __builder3.CloseComponent();
+                }
+                ));
+                __builder2.CloseComponent();
+                // The whitespace between items is emitted as static markup and gets its own
+                // sequence number like any other frame.
+                __builder2.AddMarkupContent(16, "\r\n\r\n        ");
+                __builder2.OpenComponent<MudItem>(17);
+                __builder2.AddComponentParameter(18, "xs", RuntimeHelpers.TypeCheck<int>(12));
+                __builder2.AddComponentParameter(19, "md", RuntimeHelpers.TypeCheck<int>(3));
+                __builder2.AddComponentParameter(20, "lg", RuntimeHelpers.TypeCheck<int>(2));
+                __builder2.AddAttribute(21, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder3) =>
+                {
+                    __builder3.OpenComponent<MudButton>(22);
+                    __builder3.AddComponentParameter(23, "Href", "/featured");
+                    __builder3.AddComponentParameter(24, "Variant", RuntimeHelpers.TypeCheck<Variant>(Variant.Filled));
+                    __builder3.AddComponentParameter(25, "Color", RuntimeHelpers.TypeCheck<Color>(Color.Primary));
+                    __builder3.AddComponentParameter(26, "FullWidth", RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(27, "StartIcon", RuntimeHelpers.TypeCheck<string>(StarIcon));
+                    __builder3.AddAttribute(28, "ChildContent", (RenderFragment)((__builder4) =>
+                    {
+                        __builder4.AddContent(29, "Featured Artifacts");
+                    }
+                    ));
+                    __builder3.CloseComponent();
+                }
+                ));
+                __builder2.CloseComponent();
+                __builder2.AddMarkupContent(30, "\r\n\r\n        ");
+                __builder2.OpenComponent<MudItem>(31);
+                __builder2.AddComponentParameter(32, "xs", RuntimeHelpers.TypeCheck<int>(12));
+                __builder2.AddComponentParameter(33, "md", RuntimeHelpers.TypeCheck<int>(3));
+                __builder2.AddComponentParameter(34, "lg", RuntimeHelpers.TypeCheck<int>(2));
+                __builder2.AddAttribute(35, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder3) =>
+                {
+                    __builder3.OpenComponent<MudButton>(36);
+                    __builder3.AddComponentParameter(37, "Variant", RuntimeHelpers.TypeCheck<Variant>(Variant.Filled));
+                    __builder3.AddComponentParameter(38, "Color", RuntimeHelpers.TypeCheck<Color>(Color.Primary));
+                    __builder3.AddComponentParameter(39, "FullWidth", RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(40, "StartIcon", RuntimeHelpers.TypeCheck<string>(BookIcon));
+                    __builder3.AddAttribute(41, "ChildContent", (RenderFragment)((__builder4) =>
+                    {
+                        __builder4.AddContent(42, "Blog Posts");
+                    }
+                    ));
+                    __builder3.CloseComponent();
+                }
+                ));
+                __builder2.CloseComponent();
+            }
+            ));
+            __builder.CloseComponent();
+        }
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.Options;
+using AlneRa.Blazor.Config;
+
+namespace AlneRa.Blazor.Components.Pages
+{
+    [Route("/about")]
+    public class About : ComponentBase
+    {
+        [Inject]
+        private IOptions<ApplicationOptions> AppOptions { get; set; } = null!;
+        /// <summary>
+        /// This message renders whenever the file cannot be read, and it also shows until the read
+        /// finishes.
+        /// </summary>
+        private string _htmlContent = "<h1>HTML file not found for about page. Create one at /admin/aboutpageeditor</h1>";
+
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        {
+            __builder.OpenComponent<PageTitle>(0);
+            __builder.AddAttribute(1, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder2) =>
+            {
+                __builder2.AddContent(2, "About");
+            }
+            ));
+            __builder.CloseComponent();
+            // An empty file reads as an empty string and renders the loading paragraph instead of
+            // any content.
+            if (string.IsNullOrEmpty(_htmlContent))
+            {
+                __builder.AddMarkupContent(3, "<p>Loading content...</p>");
+            }
+            else
+            {
+                // MarkupString inserts the file contents as raw HTML without encoding.
+                __builder.AddContent(4, (MarkupString)_htmlContent);
+            }
+        }
+
+        protected override async Task OnInitializedAsync()
+        {
+            try
+            {
+
+                using (StreamReader reader = new StreamReader(AppOptions.Value.AboutPageContentLocation))
+                {
+                    _htmlContent = await reader.ReadToEndAsync();
+                }
+            }
+            catch (Exception)
+            {
+                // Any failure, whether a missing file, an unset location or denied access, falls
+                // back to the same message.
+                _htmlContent = "<h1>HTML file not found for about page. Create one at /admin/aboutpageeditor</h1>";
+
+            }
+        }
+    }
+}

@@ -1,0 +1,114 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using AlneRa.DataAccess;
+
+namespace AlneRa.Blazor.ArchiveSearch
+{
+    [Route("/search")]
+    [Route("/search/{SearchTerms}")]
+    public partial class SearchArchive : ComponentBase
+    {
+        [Parameter]
+        public string SearchTerms { get; set; } = null!;
+
+        private ArchiveSearchFilterType SelectedFilterType { get; set; } = ArchiveSearchFilterType.All;
+
+        private ArtifactGroupingSearch _artifactSearch = new();
+
+        protected override async Task OnParametersSetAsync() {
+            var searchTerms = this.SearchTerms;
+            searchTerms ??= "";
+            // A trailing '/' means the value is "terms/page/"; without it the whole value is the
+            // terms and page 1 is used.
+            if (searchTerms.EndsWith("/")) {
+                int page = 1;
+                var lastSlashBeforeTerms = searchTerms.LastIndexOf('/');
+                if (lastSlashBeforeTerms+1 < searchTerms.Length) {
+                    // Takes the text between the last '/' and the end, but since the value ends in
+                    // '/', LastIndexOf finds that final slash, so this range can come out empty or
+                    // reversed.
+                    var pageText = searchTerms[(searchTerms.LastIndexOf('/') + 1)..^1];
+
+                    // TryParse sets page to 0 on failure, so it is put back to 1.
+                    if (!int.TryParse(pageText, out page))
+                        page = 1;
+                }
+                // A slash at index 0 leaves no terms before it, so the terms become empty.
+                if (lastSlashBeforeTerms > 0) {
+                    searchTerms = searchTerms[..(searchTerms.LastIndexOf('/'))];
+                } else {
+                    searchTerms = "";
+                }
+
+                await Search(searchTerms, page);
+            } else {
+                await Search(searchTerms);
+            }
+        }
+
+        private async Task Search(string searchTerms, int page = 1) {
+            Console.WriteLine($"Querying {searchTerms} @ {page}");
+            await _artifactSearch.Search(searchTerms, this.SelectedFilterType, page);
+        }
+
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        {
+            AlneRa.DataAccess.DataContext.SetLogger((a,b,c) => { Console.WriteLine(a+" -"+b); });
+
+            var searchTerms = this.SearchTerms;
+            searchTerms ??= "";
+            // Drops the trailing page marker so the search bar shows only the terms.
+            if (searchTerms.EndsWith("/")) {
+                searchTerms = searchTerms[..(searchTerms.LastIndexOf('/'))];
+            }
+            base.BuildRenderTree(__builder);
+
+            __builder.OpenComponent<ArchiveSearchBar>(15);
+
+            __builder.AddComponentParameter(16, "SearchTerms", searchTerms);
+            
+            // Changing the filter reruns the search from page 1 with the current terms; picking
+            // the same filter does nothing.
+            __builder.AddComponentParameter(17, "SelectedFilterChanged", EventCallback.Factory.Create<ArchiveSearchFilterType>(this, async (value) => { 
+                if (this.SelectedFilterType!=value) {
+                    this.SelectedFilterType = value;
+                    await Search(searchTerms);
+                }
+            }));
+            // Only terms that differ from those shown trigger a new search here.
+            __builder.AddComponentParameter(18, "SearchTermsChanged", EventCallback.Factory.Create<string>(this, async  (terms) => {
+                if (terms!=searchTerms) {
+                    await Search(terms);
+                }
+            }));
+
+            __builder.CloseComponent();
+
+            if (this._artifactSearch != null) {
+                __builder.AddMarkupContent(35, "<div class=\"box\">");
+
+                __builder.OpenComponent<SearchPageSlider>(40);
+                // Passes the raw route value, page suffix included, so the slider can build its
+                // page links from it.
+                __builder.AddComponentParameter(41, "SliderEntry", new SearchPageSliderEntry(SearchTerms, this._artifactSearch.CurrentPage, this._artifactSearch.TotalPages));
+                __builder.CloseComponent();
+
+                __builder.AddMarkupContent(50, "</div>");
+
+                // TotalResults is -1 before any search and 0 when nothing matched; both show "No
+                // results."
+                if (this._artifactSearch.TotalResults > 0) {
+                    __builder.AddMarkupContent(60, "<div class=\"results\">");
+                    foreach (var result in this._artifactSearch.SearchResults) {
+                        __builder.OpenComponent<AlneRa.Blazor.ArchiveSearch.ArtifactGroup>(125);
+                        __builder.AddComponentParameter(116, "ArtifactGroup", result);
+                        __builder.CloseComponent();
+                    }
+                    __builder.AddMarkupContent(176, "</div>");
+                } else {
+                    __builder.AddMarkupContent(28, "<div class=\"no-results\">No results.</div>");
+                }
+            }
+        }
+    }
+}
