@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using AlneRa.Blazor.AdminPages.Shared;
-using AlneRa.Blazor.ArchiveDisplay;
+using AlneRa.Blazor.ArchiveSearch;
 using AlneRa.DataAccess;
 
 namespace AlneRa.Blazor.AdminPages;

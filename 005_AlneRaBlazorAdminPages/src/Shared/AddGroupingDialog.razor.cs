@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
-using AlneRa.DataAccess.Entities.Validation;
+using AlneRa.DataAccess;
 
 namespace AlneRa.Blazor.AdminPages.Shared;
 

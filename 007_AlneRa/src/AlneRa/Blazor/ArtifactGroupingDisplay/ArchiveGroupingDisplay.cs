@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.EntityFrameworkCore;
 using MudBlazor;
-using AlneRa.Blazor.FileViewer;
+using AlneRa.FileViewer;
 using AlneRa.DataAccess;
 
 namespace AlneRa.Blazor.ArtifactGroupingDisplay;

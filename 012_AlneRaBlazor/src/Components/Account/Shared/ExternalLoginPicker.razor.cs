@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Components;
 using AlneRa.DataAccess;
 using Microsoft.AspNetCore.Identity;
-using MyAppName.WebApp.Components.Account;
+using AlneRa.Blazor.Components.Account;
 
 namespace AlneRa.Blazor.Components.Account.Shared;
 
