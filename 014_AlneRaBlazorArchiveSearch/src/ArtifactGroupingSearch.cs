@@ -10,6 +10,13 @@ namespace AlneRa.Blazor.ArchiveSearch
 {
     public class ArtifactGroupingSearch
     {
+        private readonly IDbContextFactory<ApplicationDbContext> _contextFactory;
+
+        public ArtifactGroupingSearch(IDbContextFactory<ApplicationDbContext> contextFactory)
+        {
+            _contextFactory = contextFactory;
+        }
+
         /// <summary>
         /// -1 marks "no search run yet", apart from a search that found zero; ClearResults restores
         /// it.
@@ -42,7 +49,7 @@ namespace AlneRa.Blazor.ArchiveSearch
 
             // Each page load uses its own short-lived context, disposed once both queries have
             // been awaited.
-            using (var dbContext = DataContext.GetDbContext())
+            using (var dbContext = _contextFactory.CreateDbContext())
             {
                 var artifactGroups = dbContext.Filter(_filter,_terms, page, PageSize);
                 var artifactGroupsCount = dbContext.FilterCount(_filter,_terms);

@@ -23,6 +23,7 @@ namespace AlneRa.Blazor.AdminPages.Shared
                 Id = user.Id,
                 NormalizedUserName = user.Username.ToUpperInvariant(),
                 UserName = user.Username,
+                Email = user.Username,
                 Roles = string.Join(',', user.Roles),
             };
         }
