@@ -63,6 +63,14 @@ builder.Services.AddIdentityCore<ApplicationUser>()
 // The app's services.
 builder.Services.AddScoped<IImageThumbnailer, ImageThumbnailer>();
 builder.Services.AddScoped<IFileAccessManager, FileAccessManager>();
+builder.Services.AddScoped<IArchiveCategoryProvider, ArchiveCategoryProvider>();
+builder.Services.AddScoped<IArtifactGroupingProvider, ArtifactGroupingProvider>();
+builder.Services.AddScoped<IFilePathListingProvider, FilePathListingProvider>();
+builder.Services.AddScoped<IArtifactTypeProvider, ArtifactTypeProvider>();
+builder.Services.AddScoped<IArtifactStorageLocationProvider, ArtifactStorageLocationProvider>();
+builder.Services.AddScoped<IArtifactDefectProvider, ArtifactDefectProvider>();
+builder.Services.AddScoped<IListedNameProvider, ListedNameProvider>();
+builder.Services.AddScoped<IArchiveEntryTagProvider, ArchiveEntryTagProvider>();
 builder.Services.AddScoped<ArtifactGroupingSearch>();
 builder.Services.AddScoped<BlogPostSearch>();
 builder.Services.AddScoped<ArtifactEntrySharedHelpers>();
