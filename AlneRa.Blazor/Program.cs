@@ -3,6 +3,7 @@ using AlneRa.Blazor.ArchiveSearch;
 using AlneRa.Blazor.Blog;
 using AlneRa.Blazor.Components;
 using AlneRa.Blazor.Components.Account;
+using AlneRa.Blazor.Components.Layout;
 using AlneRa.Blazor.Config;
 using AlneRa.Blazor.CustomComponents;
 using AlneRa.DataAccess;
@@ -16,6 +17,8 @@ using Persic;
 using Radzen;
 
 var builder = WebApplication.CreateBuilder(args);
+// Serves the packages' static files (_content/...) from the build output in every environment.
+builder.WebHost.UseStaticWebAssets();
 
 builder.Services.AddRazorComponents()
     .AddInteractiveServerComponents();
@@ -74,7 +77,13 @@ builder.Services.AddScoped<IArchiveEntryTagProvider, ArchiveEntryTagProvider>();
 builder.Services.AddScoped<ArtifactGroupingSearch>();
 builder.Services.AddScoped<BlogPostSearch>();
 builder.Services.AddScoped<ArtifactEntrySharedHelpers>();
+builder.Services.AddHttpContextAccessor();
 builder.Services.AddScoped<IdentityRedirectManager>();
+builder.Services.AddScoped<LoadingStateService>();
+builder.Services.AddScoped<LayoutStore>();
+builder.Services.AddScoped<ErrorMessages>();
+builder.Services.AddScoped<SignalRMessages>();
+builder.Services.AddSingleton<IEmailSender<ApplicationUser>, LoggingEmailSender>();
 
 var app = builder.Build();
 
@@ -114,6 +123,8 @@ await using (var scope = app.Services.CreateAsyncScope())
     Directory.CreateDirectory(Path.GetDirectoryName(applicationOptions.AboutPageContentLocation)!);
 }
 
+app.UseAuthentication();
+app.UseAuthorization();
 app.UseAntiforgery();
 
 app.MapStaticAssets();
