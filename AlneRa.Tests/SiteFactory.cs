@@ -1,5 +1,8 @@
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using AlneRa.DataAccess;
 
 namespace AlneRa.Tests;
 
@@ -19,5 +22,16 @@ public class SiteFactory : WebApplicationFactory<Program>
         builder.UseSetting("ApplicationOptions:AboutPageContentLocation", Path.Combine(Folder, "content", "about.html"));
         builder.UseSetting("FileUploadOptions:UploadFolderPath", Path.Combine(Folder, "uploads"));
         builder.UseSetting("FileUploadOptions:ThumbnailFolderPath", Path.Combine(Folder, "uploads", "thumbnails"));
+    }
+
+    /// <summary>Drops the test's database and folder when the test class is done.</summary>
+    public override async ValueTask DisposeAsync()
+    {
+        await using (var scope = Services.CreateAsyncScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<ApplicationDbContext>().Database.EnsureDeletedAsync();
+        }
+        await base.DisposeAsync();
+        Directory.Delete(Folder, recursive: true);
     }
 }

@@ -24,7 +24,7 @@ namespace AlneRa.Blazor.ArchiveSearch
         [Inject]
         private NavigationManager? NavigationManager { get; set; }
         [Parameter]
-        public string SearchTerms { get; set; } = null!;
+        public string SearchTerms { get; set; } = "";
         [Parameter]
         public EventCallback<string> SearchTermsChanged { get; set; }
         [Parameter]
@@ -35,11 +35,9 @@ namespace AlneRa.Blazor.ArchiveSearch
         private async Task OnKeyPress(KeyboardEventArgs args) {
             if (args.Key == "Enter") {
                 Console.WriteLine("Enter key pressed via JS event listener!");
-                // Raised before navigating so the parent can search with the new terms right away.
+                // The parent searches with the new terms: SearchArchive also puts them in the
+                // address, ArchiveGroupingsTable narrows its grid.
                 await SearchTermsChanged.InvokeAsync(SearchTerms);
-                // Escapes '/', '%' and '?' with a leading '/' so the terms stay one route segment;
-                // SearchArchive reads a trailing '/' as the page marker.
-                NavigationManager!.NavigateTo($"/search/{SearchTerms.Replace("/", "//").Replace("%", "/%").Replace("?", "/?")}");
             }
         }
 
