@@ -9,8 +9,8 @@ namespace AlneRa.Blazor.ArtifactGroupingDisplay;
 
 
 /// <summary>
-/// Displays one archived grouping by id and counts a view each time its parameters are set, so a
-/// re-render with new parameters is counted again.
+/// Displays one archived grouping by id and counts a view each time its parameters are set in an
+/// interactive render, so a re-render with new parameters is counted again.
 /// </summary>
 [Route(@"/archive/{GroupingIdString}")]
 public class ArchiveGroupingDisplay : ComponentBase
@@ -66,6 +66,12 @@ public class ArchiveGroupingDisplay : ComponentBase
         }
 
         _artifactGrouping = grouping;
+
+        // The prerender of a visit shows the grouping without counting; its interactive render counts.
+        if (!RendererInfo.IsInteractive)
+        {
+            return;
+        }
 
         // The first view creates the count row with Views = 1. Later views increment the tracked
         // entity, and SaveChangesAsync writes it as an update.
