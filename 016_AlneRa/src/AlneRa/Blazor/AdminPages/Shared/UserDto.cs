@@ -20,7 +20,7 @@ namespace AlneRa.Blazor.AdminPages.Shared
         {
             return new()
             {
-                Id = user.Id,
+                Id = user.Id ?? Guid.NewGuid().ToString(),
                 NormalizedUserName = user.Username.ToUpperInvariant(),
                 UserName = user.Username,
                 Email = user.Username,
