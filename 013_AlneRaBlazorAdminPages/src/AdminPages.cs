@@ -232,9 +232,12 @@ namespace AlneRa.Blazor.AdminPages
                 if (tagToAdd == null)
                     tagToAdd = new ArtifactEntryTag() { Name = _tagsInputValue };
                 // _selectedTags holds the entities and the chip container holds their names. The
-                // two lists must stay in step, because OnTagRemoved matches them by name.
-                _selectedTags.Add(tagToAdd);
+                // two lists must stay in step, because OnTagRemoved matches them by name, so the
+                // tag is kept only when the container took its chip (it skips blanks and duplicates).
+                int chipCount = container.Items.Count;
                 await container.AddItem(value);
+                if (container.Items.Count > chipCount)
+                    _selectedTags.Add(tagToAdd);
                 // The null-conditional call means a caller may pass no reset action.
                 resetInputAction?.Invoke();
 
