@@ -35,7 +35,7 @@ namespace MudExRichTextEditor
             builder.AddAttribute(3, "placeholder", Placeholder);
             builder.AddAttribute(4, "readonly", ReadOnly);
             builder.AddAttribute(5, "value", Value);
-            builder.AddAttribute(6, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this,
+            builder.AddAttribute(6, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this,
                 args => ValueChanged.InvokeAsync(args.Value?.ToString() ?? string.Empty)));
             builder.CloseElement();
         }

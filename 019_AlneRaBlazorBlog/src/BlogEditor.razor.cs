@@ -44,6 +44,7 @@ public partial class BlogEditor : ComponentBase
     private MudExRichTextEdit _contentEditor = null!;
     private string _tagsInputValue = "";
     private ChipContainer<BlogPostTag> _tagsChipContainer = null!;
+    private MudTextField<string> _tagsTextField = null!;
     private ArchiveGroupingsTable _artifactGroupingTable = null!;
 
     /// <summary>
@@ -307,7 +308,7 @@ public partial class BlogEditor : ComponentBase
     /// Handler for tags Key Enter event, creates a new tag and adds it to the blogpost model
     /// </summary>
     /// <param name="args"></param>
-    public void HandleTagsEnter(KeyboardEventArgs args)
+    public async Task HandleTagsEnter(KeyboardEventArgs args)
     {
 
         if (args.Key == "Enter")
@@ -319,6 +320,9 @@ public partial class BlogEditor : ComponentBase
 
             // The input is cleared before the tag is added. Pressing Enter on an empty box still
             // adds a tag with an empty name.
+            // A focused MudBlazor field keeps its text when only the bound value changes, so the
+            // field itself is cleared.
+            await _tagsTextField.Clear();
             _tagsInputValue = "";
             BlogPostModel.Tags.Add(newTag);
             StateHasChanged();

@@ -30,7 +30,7 @@ public partial class BlogPostViewer : ComponentBase
     {
         if (!int.TryParse(ArticleIdString, out var articleId))
         {
-            NavigationManager.NavigateTo("/article-not-found");
+            NavigationManager.NavigateTo("/blog-not-found");
             return;
         }
         _articleId = articleId;
@@ -47,7 +47,7 @@ public partial class BlogPostViewer : ComponentBase
         
         if (article is null)
         {
-            NavigationManager.NavigateTo("/article-not-found");
+            NavigationManager.NavigateTo("/blog-not-found");
         }
         else
         {
