@@ -11,7 +11,6 @@ using AlneRa.Blazor.CustomComponents;
 using AlneRa.DataAccess;
 using AlneRa.DataAccess.FileAccessManager;
 using System.Text;
-using System.Web;
 
 namespace AlneRa.Blazor.Blog;
 
@@ -67,7 +66,7 @@ public partial class BlogEditor : ComponentBase
             if (blog == null)
             {
                 // The message is URL-encoded because it travels as a path segment.
-                NavigationManager.NavigateTo($"blog-not-found/{HttpUtility.UrlEncode($"No blog with id {Id} exists in the database!")}");
+                NavigationManager.NavigateTo($"blog-not-found/{Uri.EscapeDataString($"No blog with id {Id} exists in the database!")}");
                 return;
             }
 

@@ -107,6 +107,8 @@ public partial class BlogPostTable
             // Otherwise, we spin up our search endpoint and pass the search term and state pagination info along
             await SearchProvider.Search(_searchString, _searchBar.SelectedFilter, state.Page + 1);
             blogPosts = SearchProvider.SearchResults;
+            // The pager counts the matches, not all posts.
+            totalItems = SearchProvider.TotalResults;
         }
 
         // We create our data grid from the searchable view

@@ -65,7 +65,10 @@ public partial class BlogPostViewer : ComponentBase
             {
                 _article.Views.Views += 1;
             }
-            await dbContext.SaveChangesAsync();
+            // A page load runs this twice, prerendered and then interactive; only the interactive
+            // run stores the view.
+            if (RendererInfo.IsInteractive)
+                await dbContext.SaveChangesAsync();
             StateHasChanged();
             await base.OnParametersSetAsync();
         }
