@@ -11,7 +11,6 @@ using AlneRa.Blazor.CustomComponents;
 using AlneRa.DataAccess;
 using AlneRa.DataAccess.FileAccessManager;
 using System.Text;
-using System.Web;
 
 namespace AlneRa.Blazor.Blog;
 
@@ -44,6 +43,7 @@ public partial class BlogEditor : ComponentBase
     private MudExRichTextEdit _contentEditor = null!;
     private string _tagsInputValue = "";
     private ChipContainer<BlogPostTag> _tagsChipContainer = null!;
+    private MudTextField<string> _tagsTextField = null!;
     private ArchiveGroupingsTable _artifactGroupingTable = null!;
 
     /// <summary>
@@ -66,7 +66,7 @@ public partial class BlogEditor : ComponentBase
             if (blog == null)
             {
                 // The message is URL-encoded because it travels as a path segment.
-                NavigationManager.NavigateTo($"blog-not-found/{HttpUtility.UrlEncode($"No blog with id {Id} exists in the database!")}");
+                NavigationManager.NavigateTo($"blog-not-found/{Uri.EscapeDataString($"No blog with id {Id} exists in the database!")}");
                 return;
             }
 
@@ -307,7 +307,7 @@ public partial class BlogEditor : ComponentBase
     /// Handler for tags Key Enter event, creates a new tag and adds it to the blogpost model
     /// </summary>
     /// <param name="args"></param>
-    public void HandleTagsEnter(KeyboardEventArgs args)
+    public async Task HandleTagsEnter(KeyboardEventArgs args)
     {
 
         if (args.Key == "Enter")
@@ -319,6 +319,9 @@ public partial class BlogEditor : ComponentBase
 
             // The input is cleared before the tag is added. Pressing Enter on an empty box still
             // adds a tag with an empty name.
+            // A focused MudBlazor field keeps its text when only the bound value changes, so the
+            // field itself is cleared.
+            await _tagsTextField.Clear();
             _tagsInputValue = "";
             BlogPostModel.Tags.Add(newTag);
             StateHasChanged();

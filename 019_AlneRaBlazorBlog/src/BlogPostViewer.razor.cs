@@ -30,7 +30,7 @@ public partial class BlogPostViewer : ComponentBase
     {
         if (!int.TryParse(ArticleIdString, out var articleId))
         {
-            NavigationManager.NavigateTo("/article-not-found");
+            NavigationManager.NavigateTo("/blog-not-found");
             return;
         }
         _articleId = articleId;
@@ -47,7 +47,7 @@ public partial class BlogPostViewer : ComponentBase
         
         if (article is null)
         {
-            NavigationManager.NavigateTo("/article-not-found");
+            NavigationManager.NavigateTo("/blog-not-found");
         }
         else
         {
@@ -65,7 +65,10 @@ public partial class BlogPostViewer : ComponentBase
             {
                 _article.Views.Views += 1;
             }
-            await dbContext.SaveChangesAsync();
+            // A page load runs this twice, prerendered and then interactive; only the interactive
+            // run stores the view.
+            if (RendererInfo.IsInteractive)
+                await dbContext.SaveChangesAsync();
             StateHasChanged();
             await base.OnParametersSetAsync();
         }
