@@ -296,8 +296,7 @@ public class ArchiveGroupingsTable : ComponentBase
 
     private async Task<GridData<ArtifactGroupingRowElement>> ServerReload(GridState<ArtifactGroupingRowElement> state)
     {
-        // This count is what the pager receives in both branches; the search branch leaves it as
-        // is.
+        // The pager receives the count of the rows the branch pages through.
         int totalItems = await GroupingProvider.GetTotalCount();
         // Set before searching so that search results come back in pages of the grid's current
         // size.
@@ -318,6 +317,7 @@ public class ArchiveGroupingsTable : ComponentBase
         {
             await SearchProvider.Search(_searchString, _filterSelectorComponent.SelectedFilter, state.Page + 1);
             groupings = SearchProvider.SearchResults!;
+            totalItems = SearchProvider.TotalResults;
         }
 
         // Select is lazy, so a null identifier throws only when the grid enumerates the items.

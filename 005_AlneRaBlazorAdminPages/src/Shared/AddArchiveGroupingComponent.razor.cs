@@ -187,6 +187,8 @@ namespace AlneRa.Blazor.AdminPages.Shared
 
             // The form shown once a category has been chosen
             builder.OpenElement(38, "div");
+            // Keyed by the model, so a published form starts again with empty inputs and drop box.
+            builder.SetKey(Model);
             // Hiding the form with display: none instead of leaving the markup out keeps
             // IdentifierTextBox and UploadDropBox rendered before a category is chosen. Their
             // captured references then exist when OnCategoryChanged and PublishClicked use them.
@@ -202,10 +204,13 @@ namespace AlneRa.Blazor.AdminPages.Shared
 
                 paper.OpenComponent<IdentifierTextBox>(55);
                 paper.AddComponentParameter(56, "IdentifierFields", Model.IdentifierFieldValues);
+                paper.AddComponentParameter(57, "FieldSeparator", Model.Category?.FieldSeparator ?? "-");
+                // Typing in an identifier field revalidates the model like the other inputs.
+                paper.AddComponentParameter(58, "ValueChanged", EventCallback.Factory.Create<string>(this, _ => OnChanged()));
                 // The reference is assigned only after the first render. A call to
                 // OnCategoryChanged before then skips the identifier format update and only
                 // revalidates.
-                paper.AddComponentReferenceCapture(57, value => _identifierTextBox = (IdentifierTextBox)value);
+                paper.AddComponentReferenceCapture(59, value => _identifierTextBox = (IdentifierTextBox)value);
                 paper.CloseComponent();
             }));
             builder.CloseComponent();
@@ -666,10 +671,9 @@ namespace AlneRa.Blazor.AdminPages.Shared
         {
             // Remove the artifact at the selected index
             Model.ArtifactEntries.RemoveAt(data.index);
-            // Removing by path keeps the drop box listing in step with the entries. No
-            // revalidation follows, so IsValid keeps its previous value until the next change.
+            // Removing by path keeps the drop box listing in step with the entries.
             _uploadComponent.RemoveFile(data.path);
-            StateHasChanged();
+            await OnChanged();
         }
 
         /// <summary>

@@ -97,7 +97,9 @@ public class ArchiveEntryCreatorCard : ComponentBase
             paper.CloseComponent();
 
             // One alert is drawn per result from the last OnInputsChanged call; fields that do not
-            // call it, such as Quantity, leave these alerts stale.
+            // call it, such as Quantity, leave these alerts stale. The region keeps a change in their
+            // number from re-creating the fields after them (the typed text would lose its focus).
+            paper.OpenRegion(21);
             foreach (var error in ValidationResults)
             {
                 paper.OpenComponent<MudAlert>(22);
@@ -105,6 +107,7 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 paper.AddAttribute(24, "ChildContent", (RenderFragment)(text => text.AddContent(25, error.ErrorMessage)));
                 paper.CloseComponent();
             }
+            paper.CloseRegion();
 
             AddSectionTitle(paper, 26, "Archive Item Title");
             AddDivider(paper, 33);

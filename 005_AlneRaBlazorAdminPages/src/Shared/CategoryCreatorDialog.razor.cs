@@ -49,6 +49,7 @@ namespace AlneRa.Blazor.AdminPages.Shared
             {
                 ValidationModel.NumFields = ValidationModel.FieldNames.Count;
             }
+            UpdateFormatPreview();
         }
 
         private void OnNumFieldsChanged(int newCount)

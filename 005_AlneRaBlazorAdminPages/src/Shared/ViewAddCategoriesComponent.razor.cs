@@ -5,6 +5,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using AlneRa.DataAccess;
 using MudBlazor;
+using Npgsql;
 
 namespace AlneRa.Blazor.AdminPages.Shared;
 
@@ -70,7 +71,16 @@ public class ViewAddCategoriesComponent : ComponentBase
         if (!result.GetValueOrDefault())
             return;
         
-        await CategoryProvider.DeleteCategoryAsync(category);
+        try
+        {
+            await CategoryProvider.DeleteCategoryAsync(category);
+        }
+        catch (PostgresException e) when (e.SqlState == PostgresErrorCodes.ForeignKeyViolation)
+        {
+            // The database refuses to delete a category that groupings still use.
+            await DialogService.ShowMessageBox("Not deleted", category.Name + " is used by archive groupings.");
+            return;
+        }
         await _categoriesListComponent.RefreshData();
         StateHasChanged();
     }
