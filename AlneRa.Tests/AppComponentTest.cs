@@ -12,6 +12,9 @@ namespace AlneRa.Tests;
 /// </summary>
 public abstract class AppComponentTest : BunitContext, IClassFixture<SiteFactory>, IAsyncLifetime
 {
+    // The renders wait on PostgreSQL while the other test classes run beside them.
+    static AppComponentTest() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+
     protected SiteFactory Site { get; }
     protected IServiceScope Scope { get; }
 

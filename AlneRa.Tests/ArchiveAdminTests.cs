@@ -20,8 +20,7 @@ namespace AlneRa.Tests;
 /// </summary>
 public class ArchiveAdminTests : AppComponentTest
 {
-    private static readonly byte[] Png = Convert.FromBase64String(
-        "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC");
+    private static readonly byte[] Png = TestFiles.Png();
 
     private IRenderedComponent<MudDialogProvider> _dialogs = null!;
 

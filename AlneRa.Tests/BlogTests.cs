@@ -10,8 +10,6 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
-using SixLabors.ImageSharp;
-using SixLabors.ImageSharp.PixelFormats;
 
 namespace AlneRa.Tests;
 
@@ -33,14 +31,6 @@ public class BlogTests : AppComponentTest
 
     private ApplicationDbContext Db() => Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
 
-    private static byte[] Png()
-    {
-        using var image = new Image<Rgba32>(40, 30, new Rgba32(200, 40, 40));
-        using var stream = new MemoryStream();
-        image.SaveAsPng(stream);
-        return stream.ToArray();
-    }
-
     /// <summary>A grouping with one entry and one image, stored by the program's own helper.</summary>
     private async Task<ArtifactGrouping> Grouping(string title)
     {
@@ -48,7 +38,7 @@ public class BlogTests : AppComponentTest
         var category = new ArchiveCategory { Name = "Cat " + title, FieldNames = ["Box"] };
         db.ArchiveCategories.Add(category);
         await db.SaveChangesAsync();
-        var image = await Get<IFileAccessManager>().UploadFileAsync(new BrowserFile(title + ".png", Png()));
+        var image = await Get<IFileAccessManager>().UploadFileAsync(new TestFiles.BrowserFile(title + ".png", TestFiles.Png()));
         await Get<ArtifactEntrySharedHelpers>().OnGroupingPublished(new ArtifactGroupingValidationModel
         {
             Category = category, Title = title, Type = "Paper",
@@ -71,7 +61,7 @@ public class BlogTests : AppComponentTest
         if (title != null)
             await On(cut, c => c.Find("input[placeholder='Title']").ChangeAsync(new ChangeEventArgs { Value = title }));
         if (photo)
-            await On(cut, c => { c.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Png(), "main.png")); return Task.CompletedTask; });
+            await On(cut, c => { c.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(TestFiles.Png(), "main.png")); return Task.CompletedTask; });
         if (content != null)
             await On(cut, c => c.Find("textarea").ChangeAsync(new ChangeEventArgs { Value = content }));
         foreach (var tag in tags)
@@ -354,15 +344,5 @@ public class BlogTests : AppComponentTest
         await On(cut, c => c.Find("button[aria-label='Next page']").ClickAsync(new MouseEventArgs()));
 
         cut.WaitForAssertion(() => Assert.Equal(new[] { "Ledger 10", "Ledger 11" }, cut.FindAll("tbody tr td:nth-child(3)").Select(td => td.TextContent.Trim())));
-    }
-
-    /// <summary>An upload as the browser hands it over.</summary>
-    private sealed class BrowserFile(string name, byte[] content) : IBrowserFile
-    {
-        public string Name => name;
-        public DateTimeOffset LastModified => DateTimeOffset.Now;
-        public long Size => content.Length;
-        public string ContentType => "image/png";
-        public Stream OpenReadStream(long maxAllowedSize = 512000, CancellationToken cancellationToken = default) => new MemoryStream(content);
     }
 }

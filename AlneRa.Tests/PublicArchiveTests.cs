@@ -9,8 +9,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
-using SixLabors.ImageSharp;
-using SixLabors.ImageSharp.PixelFormats;
 
 namespace AlneRa.Tests;
 
@@ -41,10 +39,10 @@ public class PublicArchiveTests : AppComponentTest
             var helpers = Get<ArtifactEntrySharedHelpers>();
             await helpers.OnGroupingPublished(Grouping(category, "Harbour letters", "Correspondence from the lighthouse keeper",
                 Entry("Letter to Oslo", ["maritime", "letter"], ["Ingrid Berg"], ["water stain"], "the winter storms",
-                    await UploadAsync("harbour.png", Png()), await UploadAsync("notes.txt", "lighthouse notes"u8.ToArray())),
-                Entry("Envelope", ["maritime"], [], [], "", await UploadAsync("envelope.png", Png()))));
+                    await UploadAsync("harbour.png", TestFiles.Png()), await UploadAsync("notes.txt", "lighthouse notes"u8.ToArray())),
+                Entry("Envelope", ["maritime"], [], [], "", await UploadAsync("envelope.png", TestFiles.Png()))));
             await helpers.OnGroupingPublished(Grouping(category, "Farm photographs", "Photos of the mill",
-                Entry("Mill", ["farm", "photo"], ["Olav Dahl"], ["torn corner"], "", await UploadAsync("mill.png", Png())),
+                Entry("Mill", ["farm", "photo"], ["Olav Dahl"], ["torn corner"], "", await UploadAsync("mill.png", TestFiles.Png())),
                 Entry("Barn", ["farm"], [], [], "")));
             for (int i = 1; i <= LedgerPages; i++)
             {
@@ -75,24 +73,7 @@ public class PublicArchiveTests : AppComponentTest
         await db.ArtifactEntryTags.Where(t => names.Contains(t.Name)).ToListAsync();
 
     private Task<FilePathListing> UploadAsync(string name, byte[] content) =>
-        Get<IFileAccessManager>().UploadFileAsync(new UploadedFile(name, content));
-
-    private static byte[] Png()
-    {
-        using var image = new Image<Rgba32>(60, 40, new Rgba32(40, 90, 160));
-        using var stream = new MemoryStream();
-        image.SaveAsPng(stream);
-        return stream.ToArray();
-    }
-
-    private sealed class UploadedFile(string name, byte[] content) : IBrowserFile
-    {
-        public string Name => name;
-        public DateTimeOffset LastModified => DateTimeOffset.UtcNow;
-        public long Size => content.Length;
-        public string ContentType => "application/octet-stream";
-        public Stream OpenReadStream(long maxAllowedSize = 512000, CancellationToken cancellationToken = default) => new MemoryStream(content);
-    }
+        Get<IFileAccessManager>().UploadFileAsync(new TestFiles.BrowserFile(name, content));
 
     private static void Search(IRenderedComponent<SearchArchive> page, ArchiveSearchFilterType filter, string terms)
     {
@@ -277,7 +258,7 @@ public class PublicArchiveTests : AppComponentTest
     [Fact]
     public async Task FilesApiServesTheStoredFile()
     {
-        var file = await UploadAsync("scan.png", Png());
+        var file = await UploadAsync("scan.png", TestFiles.Png());
 
         var response = await Site.CreateClient().GetAsync($"/api/files/{file.Id}");
 
@@ -292,7 +273,7 @@ public class PublicArchiveTests : AppComponentTest
     [InlineData("notes.txt", "large", false, "text/plain")]
     public async Task ThumbnailsFallBackToTheOriginal(string name, string size, bool thumbnailsGone, string type)
     {
-        var file = await UploadAsync(name, name.EndsWith(".png") ? Png() : "notes"u8.ToArray());
+        var file = await UploadAsync(name, name.EndsWith(".png") ? TestFiles.Png() : "notes"u8.ToArray());
         if (thumbnailsGone)
         {
             File.Delete(file.SmallThumbnailPath!);
@@ -318,7 +299,7 @@ public class PublicArchiveTests : AppComponentTest
         int id = 99999;
         if (missingOnDisk)
         {
-            var file = await UploadAsync("gone.png", Png());
+            var file = await UploadAsync("gone.png", TestFiles.Png());
             foreach (var path in new[] { file.Path, file.SmallThumbnailPath!, file.LargeThumbnailPath! })
             {
                 File.Delete(path);
