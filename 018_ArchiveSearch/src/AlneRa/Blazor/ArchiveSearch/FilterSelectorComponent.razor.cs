@@ -5,19 +5,15 @@ namespace AlneRa.Blazor.ArchiveSearch
     public partial class FilterSelectorComponent : ComponentBase
     {
         /// <summary>
-        /// Shows the picker for the first letter of the title beside the filter select.
+        /// Set by ArchiveGroupingsTable, which turns the title prefix off; this selector offers the
+        /// filter alone, so nothing reads it.
         /// </summary>
         [Parameter]
-        public bool SelectedTitlePrefixEnabled { get; set; } = true;
+        public bool SelectedTitlePrefixEnabled { get; set; }
 
         /// <summary>
         /// Read by the parent when it runs a search.
         /// </summary>
         public ArchiveSearchFilterType SelectedFilter { get; private set; } = ArchiveSearchFilterType.All;
-
-        /// <summary>
-        /// The letter titles must start with; null when none is picked.
-        /// </summary>
-        public string? SelectedTitlePrefix { get; private set; }
     }
 }
