@@ -122,6 +122,40 @@ public class AccountTests(SiteFactory site) : AppComponentTest(site)
     }
 
     [Fact]
+    public async Task MailedResetLinkSetsANewPassword()
+    {
+        var email = await CreateUserAsync("reset");
+        var log = new MailLog();
+        Site.Services.GetRequiredService<ILoggerFactory>().AddProvider(log);
+        await PostFormAsync(Client(), "/Account/ForgotPassword", "forgot-password", [("Input.Email", email)]);
+        var link = log.Messages.Select(m => Regex.Match(m, $"^Mail to {Regex.Escape(email)}: reset your password at http://localhost(/.+)$")).Single(m => m.Success).Groups[1].Value;
+        var client = Client();
+
+        var reset = await PostFormAsync(client, link, "reset-password", [("Input.Email", email), ("Input.Password", "Renewed123!"), ("Input.ConfirmPassword", "Renewed123!")]);
+
+        Assert.Equal("/Account/Login", Target(reset));
+        Assert.Contains("Your password has been reset. Please log in.", await client.GetStringAsync("/Account/Login"));
+        Assert.Equal("/", Target(await PostFormAsync(client, "/Account/Login", "login", [("Input.Email", email), ("Input.Password", "Renewed123!")])));
+        var oldPassword = await PostFormAsync(Client(), "/Account/Login", "login", [("Input.Email", email), ("Input.Password", Password)]);
+        Assert.Contains("Invalid login attempt", await oldPassword.Content.ReadAsStringAsync());
+    }
+
+    [Theory]
+    [InlineData(true, null, "Invalid token.")]
+    [InlineData(false, "/Account/Login", null)]
+    public async Task ResetPasswordShowsIdentityErrorsAndRevealsNoUnknownEmail(bool known, string? target, string? error)
+    {
+        var email = known ? await CreateUserAsync("badcode") : $"nobody-{Guid.NewGuid():N}@alnera.local";
+
+        var response = await PostFormAsync(Client(), "/Account/ResetPassword?code=bad", "reset-password",
+            [("Input.Email", email), ("Input.Password", "Renewed123!"), ("Input.ConfirmPassword", "Renewed123!")]);
+
+        Assert.Equal(target, Target(response));
+        Assert.Contains(error ?? "", await response.Content.ReadAsStringAsync());
+        Assert.Equal("/Account/InvalidPasswordReset", Target(await Client().GetAsync("/Account/ResetPassword")));
+    }
+
+    [Fact]
     public async Task ConfirmEmailConfirmsWithAValidToken()
     {
         var email = await CreateUserAsync("confirm", confirmed: false);
@@ -265,6 +299,41 @@ public class AccountTests(SiteFactory site) : AppComponentTest(site)
         Assert.True(passwordValid);
     }
 
+    [Fact]
+    public async Task EditWithARefusedPasswordKeepsTheOldPasswordAndTheStoredRow()
+    {
+        var email = await CreateUserAsync("weak", "Writer");
+        var (dialogs, table) = await RenderTableAsync(email);
+        await ClickRowButtonAsync(table, email, 0);
+
+        await ChangeAsync(dialogs, 1, "abc");
+        await ChangeAsync(dialogs, 2, true);
+        await ClickButtonAsync(dialogs, "OK");
+
+        table.WaitForAssertion(() => Assert.Contains(Snackbars(), s => s.Message == "Failed to set user's new password."), Wait);
+        Assert.True(await WithUsersAsync(async users => await users.CheckPasswordAsync((await users.FindByEmailAsync(email))!, Password)));
+        table.WaitForAssertion(() => Assert.DoesNotContain("Admin", table.FindAll("tbody tr").Single(r => r.TextContent.Contains(email)).TextContent), Wait);
+    }
+
+    [Theory]
+    [InlineData("OK")]
+    [InlineData("Cancel")]
+    public async Task ATakenUsernameOrCancelChangesNothingAndTheRowShowsTheStoredValues(string button)
+    {
+        var email = await CreateUserAsync("keep");
+        var taken = await CreateUserAsync("taken");
+        var (dialogs, table) = await RenderTableAsync(email, taken);
+        await ClickRowButtonAsync(table, email, 0);
+
+        await ChangeAsync(dialogs, 0, taken);
+        await ClickButtonAsync(dialogs, button);
+
+        table.WaitForAssertion(() => Assert.Equal(button == "OK", Snackbars().Any(s => s.Message == "Failed to update username.")), Wait);
+        table.WaitForAssertion(() => Assert.Equal((1, 1), (table.FindAll("tbody tr").Count(r => r.TextContent.Contains(email)), table.FindAll("tbody tr").Count(r => r.TextContent.Contains(taken)))), Wait);
+        Assert.Equal(1, await WithUsersAsync(users => Task.FromResult(users.Users.Count(u => u.Email == taken))));
+        Assert.NotNull(await WithUsersAsync(users => users.FindByEmailAsync(email)));
+    }
+
     [Theory]
     [InlineData("Delete", true)]
     [InlineData("Cancel", false)]
@@ -281,15 +350,19 @@ public class AccountTests(SiteFactory site) : AppComponentTest(site)
         Assert.Equal(deleted, await WithUsersAsync(async users => await users.FindByEmailAsync(email) is null));
     }
 
-    [Fact]
-    public async Task DeletingTheOnlyUserIsRefused()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public async Task DeletingTheLastAdminIsRefusedButAnotherAdminCanGo(bool secondAdmin)
     {
-        var (dialogs, table) = await RenderTableAsync();
+        var writer = await CreateUserAsync("writer", "Writer");
+        var other = secondAdmin ? await CreateUserAsync("admin", "Admin") : writer;
+        var (dialogs, table) = await RenderTableAsync(writer, other);
 
         await ClickRowButtonAsync(table, Admin, 1);
 
-        table.WaitForAssertion(() => Assert.Contains(Snackbars(), s => s.Message == "Cannot delete the only admin user!"), Wait);
-        Assert.DoesNotContain("Are you sure", dialogs.Markup);
+        table.WaitForAssertion(() => Assert.Equal(!secondAdmin, Snackbars().Any(s => s.Message == "Cannot delete the only admin user!")), Wait);
+        dialogs.WaitForAssertion(() => Assert.Equal(secondAdmin, dialogs.Markup.Contains("Are you sure")), Wait);
         Assert.NotNull(await WithUsersAsync(users => users.FindByEmailAsync(Admin)));
     }
 

@@ -162,6 +162,14 @@ public partial class UsersTable : ComponentBase
 
     private async Task OnEditClicked(UserDto row)
     {
+        await EditUserAsync(row);
+        // The dialog edits the live row, so after a cancel or a refusal the grid is read again to
+        // show what the database holds.
+        await DataGrid!.ReloadServerData();
+    }
+
+    private async Task EditUserAsync(UserDto row)
+    {
         // The old values are copied before the dialog opens because the dialog receives the live
         // row as its model and may change it in place. Roles get a new list so later edits cannot
         // alter this snapshot.
@@ -189,10 +197,17 @@ public partial class UsersTable : ComponentBase
                 Snackbar!.Add("Could not find edited user in the database!", Severity.Error);
                 return;
             }
-            // The username also serves as the email address. The email is set and confirmed first,
-            // then the username, and a failure at either step stops the whole update.
+            // The username also serves as the email address. The username is set first, as its
+            // duplicate check refuses a name in use, then the email is set and confirmed, and a
+            // failure at either step stops the whole update.
             if (oldUserDto.Username != newUserDto.Username)
             {
+                var usernameResult = await UserManager!.SetUserNameAsync(appUser, newUserDto.Username);
+                if (usernameResult is null || usernameResult.Errors.Any())
+                {
+                    Snackbar!.Add("Failed to update username.", Severity.Error);
+                    return;
+                }
                 await UserManager!.SetEmailAsync(appUser, newUserDto.Username);
                 // A token is generated and used at once so the new address counts as confirmed
                 // without sending any mail.
@@ -203,25 +218,14 @@ public partial class UsersTable : ComponentBase
                     Snackbar!.Add("Failed to confirm user's email address internally.", Severity.Error);
                     return;
                 }
-                var usernameResult = await UserManager!.SetUserNameAsync(appUser, newUserDto.Username);
-                if (usernameResult is null || usernameResult.Errors.Any())
-                {
-                    Snackbar!.Add("Failed to update username.", Severity.Error);
-                    return;
-                }
             }
-            // A blank password leaves the current one unchanged. Otherwise the old password is
-            // removed before the new one is added, so a failed add leaves the account with no
-            // password.
+            // A blank password leaves the current one unchanged. Otherwise the password is reset
+            // with a fresh token, which checks the new password before the old one is replaced,
+            // so a refused password leaves the old one in force.
             if (!string.IsNullOrWhiteSpace(newUserDto.Password))
             {
-                var removeResult = await UserManager!.RemovePasswordAsync(appUser);
-                if (!removeResult.Succeeded)
-                {
-                    Snackbar!.Add("Failed to remove old password for user", Severity.Error);
-                    return;
-                }
-                var addResult = await UserManager!.AddPasswordAsync(appUser, newUserDto.Password);
+                var resetToken = await UserManager!.GeneratePasswordResetTokenAsync(appUser);
+                var addResult = await UserManager!.ResetPasswordAsync(appUser, resetToken, newUserDto.Password);
                 if (!addResult.Succeeded)
                 {
                     Snackbar!.Add("Failed to set user's new password.", Severity.Error);
@@ -258,10 +262,9 @@ public partial class UsersTable : ComponentBase
         // FirstAsync throws if no role named "Admin" exists, so deleting needs that role to be
         // present.
         var adminRole = await context!.Roles.FirstAsync(r => r.Name == "Admin");
-        // This counts every account, not only those in the Admin role. Deletion is refused
-        // whenever exactly one account of any kind remains.
-        var countAdminUsers = await context!.Users.CountAsync();
-        if (countAdminUsers == 1)
+        // Only the accounts in the Admin role count: the last of them cannot be deleted.
+        var countAdminUsers = await context!.UserRoles.CountAsync(userRole => userRole.RoleId == adminRole.Id);
+        if (countAdminUsers == 1 && row.Roles.Contains(adminRole.Name!))
         {
             Snackbar!.Add("Cannot delete the only admin user!", Severity.Error);
             return;
