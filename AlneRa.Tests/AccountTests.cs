@@ -331,7 +331,13 @@ public class AccountTests(SiteFactory site) : AppComponentTest(site)
         table.WaitForAssertion(() => Assert.Equal(button == "OK", Snackbars().Any(s => s.Message == "Failed to update username.")), Wait);
         table.WaitForAssertion(() => Assert.Equal((1, 1), (table.FindAll("tbody tr").Count(r => r.TextContent.Contains(email)), table.FindAll("tbody tr").Count(r => r.TextContent.Contains(taken)))), Wait);
         Assert.Equal(1, await WithUsersAsync(users => Task.FromResult(users.Users.Count(u => u.Email == taken))));
-        Assert.NotNull(await WithUsersAsync(users => users.FindByEmailAsync(email)));
+
+        // The refused name is not stored by the next save either.
+        await ClickRowButtonAsync(table, email, 0);
+        await ChangeAsync(dialogs, 1, "Changed123!");
+        await ClickButtonAsync(dialogs, "OK");
+        table.WaitForAssertion(() => Assert.Contains(Snackbars(), s => s.Message == "User updated!"), Wait);
+        Assert.Equal(email, (await WithUsersAsync(users => users.FindByEmailAsync(email)))?.UserName);
     }
 
     [Theory]

@@ -51,6 +51,7 @@ public partial class UsersTable : ComponentBase
     [Inject] private IDbContextFactory<ApplicationDbContext>? ContextFactory { get; set; } = null;
     [Inject] private RoleManager<IdentityRole>? RoleManager { get; set; } = null;
     [Inject] private UserManager<ApplicationUser>? UserManager { get; set; } = null;
+    [Inject] private ApplicationDbContext? UserStoreContext { get; set; } = null;
     [Inject] private NavigationManager? NavigationManager { get; set; } = null;
     [Inject] private ISnackbar? Snackbar { get; set; } = null;
     [Inject] private IArtifactGroupingProvider? GroupingProvider { get; set; } = null;
@@ -205,6 +206,9 @@ public partial class UsersTable : ComponentBase
                 var usernameResult = await UserManager!.SetUserNameAsync(appUser, newUserDto.Username);
                 if (usernameResult is null || usernameResult.Errors.Any())
                 {
+                    // The refused name stays on the user that the store's context tracks, and its
+                    // next save would store it: read the user back.
+                    await UserStoreContext!.Entry(appUser).ReloadAsync();
                     Snackbar!.Add("Failed to update username.", Severity.Error);
                     return;
                 }
