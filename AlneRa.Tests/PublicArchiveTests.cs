@@ -4,6 +4,7 @@ using AlneRa.Blazor.ArchiveSearch;
 using AlneRa.Blazor.ArtifactGroupingDisplay;
 using AlneRa.DataAccess;
 using AlneRa.DataAccess.FileAccessManager;
+using AlneRa.FileViewer;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
@@ -206,6 +207,16 @@ public class PublicArchiveTests : AppComponentTest
         }
         await using var db = await Get<IDbContextFactory<ApplicationDbContext>>().CreateDbContextAsync();
         Assert.Equal(2, (await db.ArtifactGroupings.Include(g => g.ViewCount).SingleAsync(g => g.Id == grouping.Id)).ViewCount!.Views);
+    }
+
+    // A file without a viewer (the PDF) is left out and not counted, so the PNG after it is shown.
+    [Fact]
+    public void CarouselSelectsTheFirstFileItShows()
+    {
+        var carousel = RenderWithProviders<FileViewerCarousel>(p => p
+            .Add(c => c.FilePathListings, [new() { Id = 1, OriginalName = "scan.pdf" }, new() { Id = 2, OriginalName = "page.png" }]));
+
+        Assert.Contains("src=\"/api/files/2\"", carousel.Markup);
     }
 
     // Job 3: the result card with the small image of the grouping's first file, linking to its page.
