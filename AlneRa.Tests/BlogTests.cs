@@ -151,6 +151,28 @@ public class BlogTests : AppComponentTest
     }
 
     [Fact]
+    public async Task ATickedRowStaysTickedAcrossRendersAndDeleteRemovesOnlyIt()
+    {
+        var ticked = await Create("Quince ticked", "<p>x</p>");
+        var kept = await Create("Quince kept", "<p>x</p>");
+        var cut = Render<BlogPostTable>();
+        await Search(cut, "Quince");
+        cut.WaitForAssertion(() => Assert.Equal(2, cut.FindAll("tbody tr").Count));
+        AngleSharp.Dom.IElement Box() => cut.FindAll("tbody tr").First(r => r.TextContent.Contains("Quince ticked")).QuerySelector("input[type=checkbox]")!;
+
+        await On(cut, c => Box().ChangeAsync(new ChangeEventArgs { Value = true }));
+        cut.Render();
+        Assert.True(Box().HasAttribute("checked"));
+
+        var deleting = On(cut, c => c.FindAll("button").First(b => b.TextContent.Contains("Delete")).ClickAsync(new MouseEventArgs()));
+        _dialogs.WaitForAssertion(() => Assert.Contains("Are you sure you want to delete 1 posts?", _dialogs.Markup));
+        await On(_dialogs, c => c.FindAll("button").First(b => b.TextContent.Trim() == "Delete").ClickAsync(new MouseEventArgs()));
+        await deleting;
+        await using var db = Db();
+        Assert.Equal(new[] { kept.Id }, await db.BlogPosts.Where(p => p.Id == ticked.Id || p.Id == kept.Id).Select(p => p.Id).ToListAsync());
+    }
+
+    [Fact]
     public async Task EditorPublishesANewPostWithPhotoTagsAndGroupings()
     {
         var grouping = await Grouping("Harbour letters");
