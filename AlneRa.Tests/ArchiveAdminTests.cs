@@ -184,6 +184,21 @@ public class ArchiveAdminTests : AppComponentTest
         Assert.Equal(fields, card.FindComponents<MudTextField<string>>().Select(c => c.Instance));
     }
 
+    [Fact]
+    public async Task A_cards_chip_box_is_empty_after_Enter_adds_its_chip()
+    {
+        var form = Page<AddArchiveGroupingComponent>(p => p.Add(c => c.Model, Model(new ArchiveCategory { Name = "C" }, "Title", "Entry")));
+        var box = form.FindComponents<MudAutocomplete<string>>().First(c => c.Instance.Placeholder == "Add Listed Names...");
+
+        await box.InvokeAsync(() => box.Find("input").InputAsync(new ChangeEventArgs { Value = "harvest" }));
+        box.WaitForAssertion(() => Assert.Equal("harvest", box.Instance.Value));
+        await box.InvokeAsync(() => box.Find("input").KeyDownAsync(Key.Enter));
+        await box.InvokeAsync(() => box.Find("input").KeyUpAsync(Key.Enter));
+
+        Assert.Equal("harvest", form.Find(".mud-chip").TextContent);
+        Assert.Equal("", box.Instance.Text);
+    }
+
     [Theory]
     [InlineData("types")]
     [InlineData("locations")]

@@ -169,6 +169,7 @@ public class SitePagesTests : AppComponentTest
         var autocomplete = settings.FindComponent<MudAutocomplete<string>>();
         autocomplete.WaitForAssertion(() => Assert.Equal(tag, autocomplete.Instance.Value));
         await PressEnter(settings);
+        Assert.Equal("", settings.FindComponent<MudAutocomplete<string>>().Instance.Text);
     }
 
     private static Task AddSlider(IRenderedComponent<SearchPageSettings> settings) =>

@@ -195,6 +195,8 @@ namespace AlneRa.Blazor.AdminPages
             builder.AddComponentParameter(6, "CoerceText", true);
             builder.AddComponentParameter(7, "Value", _tagsInputValue);
             builder.AddComponentParameter(8, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _tagsInputValue = value));
+            // Lets the reset after Enter empty the box while it has the focus.
+            builder.AddComponentParameter(9, "TextUpdateSuppression", false);
             builder.CloseComponent();
         }
 

@@ -213,6 +213,8 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 input.AddComponentParameter(159, "CoerceValue", true);
                 input.AddComponentParameter(160, "Placeholder", "Add Tags...");
                 input.AddComponentParameter(161, "ShowProgressIndicator", true);
+                // Lets the reset after Enter empty the box while it has the focus.
+                input.AddComponentParameter(163, "TextUpdateSuppression", false);
                 input.CloseComponent();
             }));
             // The chip container reference is captured so Enter key handlers can call AddItem on
@@ -237,6 +239,7 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 input.AddComponentParameter(191, "CoerceValue", true);
                 input.AddComponentParameter(192, "Placeholder", "Add Listed Names...");
                 input.AddComponentParameter(193, "ShowProgressIndicator", true);
+                input.AddComponentParameter(195, "TextUpdateSuppression", false);
                 input.CloseComponent();
             }));
             paper.AddComponentReferenceCapture(194, value => _listedNamesChipContainer = (ChipContainer<string>)value);
@@ -288,6 +291,7 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 input.AddComponentParameter(243, "CoerceValue", true);
                 input.AddComponentParameter(244, "Placeholder", "Add Defects...");
                 input.AddComponentParameter(245, "ShowProgressIndicator", true);
+                input.AddComponentParameter(247, "TextUpdateSuppression", false);
                 input.CloseComponent();
             }));
             paper.AddComponentReferenceCapture(246, value => _defectsChipContainer = (ChipContainer<string>)value);
