@@ -4,6 +4,7 @@ using AlneRa.Blazor.AdminPages.Shared;
 using AlneRa.Blazor.ArchiveSearch;
 using AlneRa.Blazor.CustomComponents;
 using AlneRa.DataAccess;
+using AlneRa.DataAccess.FileAccessManager;
 using AngleSharp.Dom;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -197,6 +198,26 @@ public class ArchiveAdminTests : AppComponentTest
 
         Assert.Equal("harvest", form.Find(".mud-chip").TextContent);
         Assert.Equal("", box.Instance.Text);
+    }
+
+    [Fact]
+    public async Task The_edit_dialog_lists_an_entrys_extra_files()
+    {
+        var token = Token();
+        var model = Model(await NewCategory(), $"{token} extras", "Entry");
+        var files = Get<IFileAccessManager>();
+        model.ArtifactEntries[0].Files = [await files.UploadFileAsync(new TestFiles.BrowserFile("main.png", Png)), await files.UploadFileAsync(new TestFiles.BrowserFile($"extra-{token}.png", Png))];
+        await Get<ArtifactEntrySharedHelpers>().OnGroupingPublished(model);
+        var cut = Page<ArchiveGroupingsTable>();
+        var terms = cut.FindComponent<ArchiveSearchBar>().Find("input");
+        terms.Input(token);
+        await terms.KeyDownAsync(Key.Enter);
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll("tbody tr")));
+
+        _ = Open(() => cut.FindAll("tbody tr")[0].QuerySelectorAll("button").Last());
+
+        var dropBox = _dialogs.FindComponent<ArchiveEntryCreatorCard>().FindComponent<UploadDropBox>();
+        Assert.Equal([$"extra-{token}.png"], dropBox.FindAll(".mud-chip").Select(c => c.TextContent.Trim()));
     }
 
     [Theory]

@@ -335,8 +335,8 @@ public class ArchiveEntryCreatorCard : ComponentBase
             AddSectionTitle(paper, 303, "Additional files", padded: false);
             paper.OpenComponent<UploadDropBox>(309);
             paper.AddComponentParameter(310, "FilesUploaded", EventCallback.Factory.Create<List<FilePathListing>>(this, OnFilesUploaded));
-            // This reference is what OnParametersSetAsync fills with the existing extra files.
-            paper.AddComponentReferenceCapture(311, value => _uploadDropBox = (UploadDropBox)value);
+            // OnParametersSetAsync picks out the existing extra files.
+            paper.AddComponentParameter(311, "ExistingFiles", _existingFiles);
             paper.CloseComponent();
         }));
         builder.CloseComponent();
@@ -387,20 +387,18 @@ public class ArchiveEntryCreatorCard : ComponentBase
 
     protected override Task OnParametersSetAsync()
     {
-        // The drop box reference is only captured after the first render, so on the first
-        // parameter pass this block is skipped and existing extra files are not pushed into it.
-        if (_uploadDropBox != null && Model != null && Model.Files != null)
+        if (Model != null && Model.Files != null)
         {
             if (Model.Files.Count > 1)
             {
                 // Model.Files[0] is the main file shown in the card header; only the files after
                 // it are listed in the drop box as extra files. With five files, GetRange(1, 4)
                 // hands over files 1 through 4.
-                _uploadDropBox.ExistingFiles = Model.Files.GetRange(1, Model.Files.Count - 1);
+                _existingFiles = Model.Files.GetRange(1, Model.Files.Count - 1);
             }
             else
             {
-                _uploadDropBox.ExistingFiles = new List<FilePathListing>();
+                _existingFiles = new List<FilePathListing>();
             }
         }
 
@@ -428,7 +426,7 @@ public class ArchiveEntryCreatorCard : ComponentBase
         await InputsChanged.InvokeAsync();
     }
 
-    public UploadDropBox _uploadDropBox = null;
+    private List<FilePathListing> _existingFiles = new List<FilePathListing>();
 
     private async Task OnFilesUploaded(List<FilePathListing> filePathListings)
     {
