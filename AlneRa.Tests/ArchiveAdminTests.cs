@@ -193,11 +193,13 @@ public class ArchiveAdminTests : AppComponentTest
 
         await box.InvokeAsync(() => box.Find("input").InputAsync(new ChangeEventArgs { Value = "harvest" }));
         box.WaitForAssertion(() => Assert.Equal("harvest", box.Instance.Value));
+        // As the browser sends them: key down, a change event, key up.
         await box.InvokeAsync(() => box.Find("input").KeyDownAsync(Key.Enter));
+        await box.InvokeAsync(() => box.Find("input").ChangeAsync(new ChangeEventArgs { Value = "harvest" }));
         await box.InvokeAsync(() => box.Find("input").KeyUpAsync(Key.Enter));
 
         Assert.Equal("harvest", form.Find(".mud-chip").TextContent);
-        Assert.Equal("", box.Instance.Text);
+        Assert.Equal("", box.Find("input").GetAttribute("value"));
     }
 
     [Fact]

@@ -156,10 +156,12 @@ public class SitePagesTests : AppComponentTest
         return settings;
     }
 
-    /// <summary>Presses Enter in the tag box, as the user adds the tag typed there.</summary>
-    private static async Task PressEnter(IRenderedComponent<SearchPageSettings> settings)
+    /// <summary>Presses Enter in the tag box, as the user adds the tag typed there (the browser
+    /// sends a change event between key down and key up).</summary>
+    private static async Task PressEnter(IRenderedComponent<SearchPageSettings> settings, string typed = "")
     {
         await Fire(settings, s => TagBox(s).KeyDownAsync(new KeyboardEventArgs { Key = "Enter" }));
+        await Fire(settings, s => TagBox(s).ChangeAsync(new ChangeEventArgs { Value = typed }));
         await Fire(settings, s => TagBox(s).KeyUpAsync(new KeyboardEventArgs { Key = "Enter" }));
     }
 
@@ -168,8 +170,8 @@ public class SitePagesTests : AppComponentTest
         await Fire(settings, s => TagBox(s).InputAsync(new ChangeEventArgs { Value = tag }));
         var autocomplete = settings.FindComponent<MudAutocomplete<string>>();
         autocomplete.WaitForAssertion(() => Assert.Equal(tag, autocomplete.Instance.Value));
-        await PressEnter(settings);
-        Assert.Equal("", settings.FindComponent<MudAutocomplete<string>>().Instance.Text);
+        await PressEnter(settings, tag);
+        Assert.Equal("", TagBox(settings).GetAttribute("value"));
     }
 
     private static Task AddSlider(IRenderedComponent<SearchPageSettings> settings) =>

@@ -48,6 +48,7 @@ namespace AlneRa.Blazor.AdminPages
         string _titleInputValue { get; set; } = "";
         string _descriptionInputValue { get; set; } = "";
         ChipContainer<string>? _tagsChipContainer { get; set; } = null;
+        MudAutocomplete<string>? _tagsBox { get; set; } = null;
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
@@ -185,8 +186,10 @@ namespace AlneRa.Blazor.AdminPages
         {
             builder.OpenComponent<MudAutocomplete<string>>(0);
             builder.AddComponentParameter(1, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>(Helpers.SearchTags));
-            // The reset action clears the autocomplete only after the chip has been added.
-            builder.AddComponentParameter(2, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _tagsChipContainer!, _tagsInputValue, () => _tagsInputValue = string.Empty)));
+            // The reset action clears the autocomplete only after the chip has been added. Enter is
+            // taken on key up, after the change event the browser sends with it, and the reset empties
+            // the box itself, as a focused box does not take a new bound value.
+            builder.AddComponentParameter(2, "OnKeyUp", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _tagsChipContainer!, _tagsInputValue, () => _tagsBox!.SelectOptionAsync(string.Empty))));
             // With coercion on, text typed freely is kept as the value, so tags not offered by
             // SearchTags can still be entered.
             builder.AddComponentParameter(3, "CoerceValue", true);
@@ -195,8 +198,7 @@ namespace AlneRa.Blazor.AdminPages
             builder.AddComponentParameter(6, "CoerceText", true);
             builder.AddComponentParameter(7, "Value", _tagsInputValue);
             builder.AddComponentParameter(8, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _tagsInputValue = value));
-            // Lets the reset after Enter empty the box while it has the focus.
-            builder.AddComponentParameter(9, "TextUpdateSuppression", false);
+            builder.AddComponentReferenceCapture(9, box => _tagsBox = (MudAutocomplete<string>)box);
             builder.CloseComponent();
         }
 

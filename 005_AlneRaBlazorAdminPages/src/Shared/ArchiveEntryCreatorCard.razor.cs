@@ -209,12 +209,13 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 input.AddComponentParameter(155, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>(Helpers.SearchTags));
                 input.AddComponentParameter(156, "Value", _tagsInputValue);
                 input.AddComponentParameter(157, "ValueChanged", EventCallback.Factory.Create<string>(this, OnTagsInputTextChanged));
-                input.AddComponentParameter(158, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _tagsChipContainer, _tagsInputValue, () => _tagsInputValue = string.Empty)));
+                input.AddComponentParameter(158, "OnKeyUp", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _tagsChipContainer, _tagsInputValue, () => _tagsBox.SelectOptionAsync(string.Empty))));
                 input.AddComponentParameter(159, "CoerceValue", true);
                 input.AddComponentParameter(160, "Placeholder", "Add Tags...");
                 input.AddComponentParameter(161, "ShowProgressIndicator", true);
-                // Lets the reset after Enter empty the box while it has the focus.
-                input.AddComponentParameter(163, "TextUpdateSuppression", false);
+                // Enter is taken on key up, after the change event the browser sends with it, and the
+                // reset empties the box itself, as a focused box does not take a new bound value.
+                input.AddComponentReferenceCapture(163, value => _tagsBox = (MudAutocomplete<string>)value);
                 input.CloseComponent();
             }));
             // The chip container reference is captured so Enter key handlers can call AddItem on
@@ -235,11 +236,11 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 input.AddComponentParameter(187, "OnInternalInputChanged", EventCallback.Factory.Create<ChangeEventArgs>(this, OnInputsChanged));
                 input.AddComponentParameter(188, "Value", _listedNamesInputValue);
                 input.AddComponentParameter(189, "ValueChanged", EventCallback.Factory.Create<string>(this, OnListedNamesTextChanged));
-                input.AddComponentParameter(190, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _listedNamesChipContainer, _listedNamesInputValue, () => _listedNamesInputValue = string.Empty)));
+                input.AddComponentParameter(190, "OnKeyUp", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _listedNamesChipContainer, _listedNamesInputValue, () => _listedNamesBox.SelectOptionAsync(string.Empty))));
                 input.AddComponentParameter(191, "CoerceValue", true);
                 input.AddComponentParameter(192, "Placeholder", "Add Listed Names...");
                 input.AddComponentParameter(193, "ShowProgressIndicator", true);
-                input.AddComponentParameter(195, "TextUpdateSuppression", false);
+                input.AddComponentReferenceCapture(195, value => _listedNamesBox = (MudAutocomplete<string>)value);
                 input.CloseComponent();
             }));
             paper.AddComponentReferenceCapture(194, value => _listedNamesChipContainer = (ChipContainer<string>)value);
@@ -287,11 +288,11 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 input.AddComponentParameter(239, "OnInternalInputChanged", EventCallback.Factory.Create<ChangeEventArgs>(this, OnInputsChanged));
                 input.AddComponentParameter(240, "Value", _defectsInputValue);
                 input.AddComponentParameter(241, "ValueChanged", EventCallback.Factory.Create<string>(this, OnDefectsValueChanged));
-                input.AddComponentParameter(242, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _defectsChipContainer, _defectsInputValue, () => _defectsInputValue = string.Empty)));
+                input.AddComponentParameter(242, "OnKeyUp", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _defectsChipContainer, _defectsInputValue, () => _defectsBox.SelectOptionAsync(string.Empty))));
                 input.AddComponentParameter(243, "CoerceValue", true);
                 input.AddComponentParameter(244, "Placeholder", "Add Defects...");
                 input.AddComponentParameter(245, "ShowProgressIndicator", true);
-                input.AddComponentParameter(247, "TextUpdateSuppression", false);
+                input.AddComponentReferenceCapture(247, value => _defectsBox = (MudAutocomplete<string>)value);
                 input.CloseComponent();
             }));
             paper.AddComponentReferenceCapture(246, value => _defectsChipContainer = (ChipContainer<string>)value);
@@ -559,6 +560,9 @@ public class ArchiveEntryCreatorCard : ComponentBase
     ChipContainer<string> _listedNamesChipContainer = null;
     ChipContainer<string> _defectsChipContainer = null;
     ChipContainer<ArtifactEntry> _assocaitedArtifactsChipContainer = null;
+    MudAutocomplete<string> _tagsBox = null;
+    MudAutocomplete<string> _listedNamesBox = null;
+    MudAutocomplete<string> _defectsBox = null;
 
     public async Task HandleAssociatedDateChipContainerAdd(MouseEventArgs args)
     {
