@@ -4,6 +4,7 @@ using AlneRa.Blazor.AdminPages.Shared;
 using AlneRa.Blazor.ArchiveSearch;
 using AlneRa.Blazor.CustomComponents;
 using AlneRa.DataAccess;
+using AlneRa.DataAccess.FileAccessManager;
 using AngleSharp.Dom;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
@@ -182,6 +183,43 @@ public class ArchiveAdminTests : AppComponentTest
 
         Assert.Contains("Every archive item needs a storage location.", card.Markup);
         Assert.Equal(fields, card.FindComponents<MudTextField<string>>().Select(c => c.Instance));
+    }
+
+    [Fact]
+    public async Task A_cards_chip_box_is_empty_after_Enter_adds_its_chip()
+    {
+        var form = Page<AddArchiveGroupingComponent>(p => p.Add(c => c.Model, Model(new ArchiveCategory { Name = "C" }, "Title", "Entry")));
+        var box = form.FindComponents<MudAutocomplete<string>>().First(c => c.Instance.Placeholder == "Add Listed Names...");
+
+        await box.InvokeAsync(() => box.Find("input").InputAsync(new ChangeEventArgs { Value = "harvest" }));
+        box.WaitForAssertion(() => Assert.Equal("harvest", box.Instance.Value));
+        // As the browser sends them: key down, a change event, key up.
+        await box.InvokeAsync(() => box.Find("input").KeyDownAsync(Key.Enter));
+        await box.InvokeAsync(() => box.Find("input").ChangeAsync(new ChangeEventArgs { Value = "harvest" }));
+        await box.InvokeAsync(() => box.Find("input").KeyUpAsync(Key.Enter));
+
+        Assert.Equal("harvest", form.Find(".mud-chip").TextContent);
+        Assert.Equal("", box.Find("input").GetAttribute("value"));
+    }
+
+    [Fact]
+    public async Task The_edit_dialog_lists_an_entrys_extra_files()
+    {
+        var token = Token();
+        var model = Model(await NewCategory(), $"{token} extras", "Entry");
+        var files = Get<IFileAccessManager>();
+        model.ArtifactEntries[0].Files = [await files.UploadFileAsync(new TestFiles.BrowserFile("main.png", Png)), await files.UploadFileAsync(new TestFiles.BrowserFile($"extra-{token}.png", Png))];
+        await Get<ArtifactEntrySharedHelpers>().OnGroupingPublished(model);
+        var cut = Page<ArchiveGroupingsTable>();
+        var terms = cut.FindComponent<ArchiveSearchBar>().Find("input");
+        terms.Input(token);
+        await terms.KeyDownAsync(Key.Enter);
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll("tbody tr")));
+
+        _ = Open(() => cut.FindAll("tbody tr")[0].QuerySelectorAll("button").Last());
+
+        var dropBox = _dialogs.FindComponent<ArchiveEntryCreatorCard>().FindComponent<UploadDropBox>();
+        Assert.Equal([$"extra-{token}.png"], dropBox.FindAll(".mud-chip").Select(c => c.TextContent.Trim()));
     }
 
     [Theory]

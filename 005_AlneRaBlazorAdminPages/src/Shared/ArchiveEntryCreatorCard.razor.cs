@@ -209,10 +209,13 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 input.AddComponentParameter(155, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<string>>>(Helpers.SearchTags));
                 input.AddComponentParameter(156, "Value", _tagsInputValue);
                 input.AddComponentParameter(157, "ValueChanged", EventCallback.Factory.Create<string>(this, OnTagsInputTextChanged));
-                input.AddComponentParameter(158, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _tagsChipContainer, _tagsInputValue, () => _tagsInputValue = string.Empty)));
+                input.AddComponentParameter(158, "OnKeyUp", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _tagsChipContainer, _tagsInputValue, () => _tagsBox.SelectOptionAsync(string.Empty))));
                 input.AddComponentParameter(159, "CoerceValue", true);
                 input.AddComponentParameter(160, "Placeholder", "Add Tags...");
                 input.AddComponentParameter(161, "ShowProgressIndicator", true);
+                // Enter is taken on key up, after the change event the browser sends with it, and the
+                // reset empties the box itself, as a focused box does not take a new bound value.
+                input.AddComponentReferenceCapture(163, value => _tagsBox = (MudAutocomplete<string>)value);
                 input.CloseComponent();
             }));
             // The chip container reference is captured so Enter key handlers can call AddItem on
@@ -233,10 +236,11 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 input.AddComponentParameter(187, "OnInternalInputChanged", EventCallback.Factory.Create<ChangeEventArgs>(this, OnInputsChanged));
                 input.AddComponentParameter(188, "Value", _listedNamesInputValue);
                 input.AddComponentParameter(189, "ValueChanged", EventCallback.Factory.Create<string>(this, OnListedNamesTextChanged));
-                input.AddComponentParameter(190, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _listedNamesChipContainer, _listedNamesInputValue, () => _listedNamesInputValue = string.Empty)));
+                input.AddComponentParameter(190, "OnKeyUp", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _listedNamesChipContainer, _listedNamesInputValue, () => _listedNamesBox.SelectOptionAsync(string.Empty))));
                 input.AddComponentParameter(191, "CoerceValue", true);
                 input.AddComponentParameter(192, "Placeholder", "Add Listed Names...");
                 input.AddComponentParameter(193, "ShowProgressIndicator", true);
+                input.AddComponentReferenceCapture(195, value => _listedNamesBox = (MudAutocomplete<string>)value);
                 input.CloseComponent();
             }));
             paper.AddComponentReferenceCapture(194, value => _listedNamesChipContainer = (ChipContainer<string>)value);
@@ -284,10 +288,11 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 input.AddComponentParameter(239, "OnInternalInputChanged", EventCallback.Factory.Create<ChangeEventArgs>(this, OnInputsChanged));
                 input.AddComponentParameter(240, "Value", _defectsInputValue);
                 input.AddComponentParameter(241, "ValueChanged", EventCallback.Factory.Create<string>(this, OnDefectsValueChanged));
-                input.AddComponentParameter(242, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _defectsChipContainer, _defectsInputValue, () => _defectsInputValue = string.Empty)));
+                input.AddComponentParameter(242, "OnKeyUp", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _defectsChipContainer, _defectsInputValue, () => _defectsBox.SelectOptionAsync(string.Empty))));
                 input.AddComponentParameter(243, "CoerceValue", true);
                 input.AddComponentParameter(244, "Placeholder", "Add Defects...");
                 input.AddComponentParameter(245, "ShowProgressIndicator", true);
+                input.AddComponentReferenceCapture(247, value => _defectsBox = (MudAutocomplete<string>)value);
                 input.CloseComponent();
             }));
             paper.AddComponentReferenceCapture(246, value => _defectsChipContainer = (ChipContainer<string>)value);
@@ -331,8 +336,8 @@ public class ArchiveEntryCreatorCard : ComponentBase
             AddSectionTitle(paper, 303, "Additional files", padded: false);
             paper.OpenComponent<UploadDropBox>(309);
             paper.AddComponentParameter(310, "FilesUploaded", EventCallback.Factory.Create<List<FilePathListing>>(this, OnFilesUploaded));
-            // This reference is what OnParametersSetAsync fills with the existing extra files.
-            paper.AddComponentReferenceCapture(311, value => _uploadDropBox = (UploadDropBox)value);
+            // OnParametersSetAsync picks out the existing extra files.
+            paper.AddComponentParameter(311, "ExistingFiles", _existingFiles);
             paper.CloseComponent();
         }));
         builder.CloseComponent();
@@ -383,20 +388,18 @@ public class ArchiveEntryCreatorCard : ComponentBase
 
     protected override Task OnParametersSetAsync()
     {
-        // The drop box reference is only captured after the first render, so on the first
-        // parameter pass this block is skipped and existing extra files are not pushed into it.
-        if (_uploadDropBox != null && Model != null && Model.Files != null)
+        if (Model != null && Model.Files != null)
         {
             if (Model.Files.Count > 1)
             {
                 // Model.Files[0] is the main file shown in the card header; only the files after
                 // it are listed in the drop box as extra files. With five files, GetRange(1, 4)
                 // hands over files 1 through 4.
-                _uploadDropBox.ExistingFiles = Model.Files.GetRange(1, Model.Files.Count - 1);
+                _existingFiles = Model.Files.GetRange(1, Model.Files.Count - 1);
             }
             else
             {
-                _uploadDropBox.ExistingFiles = new List<FilePathListing>();
+                _existingFiles = new List<FilePathListing>();
             }
         }
 
@@ -424,7 +427,7 @@ public class ArchiveEntryCreatorCard : ComponentBase
         await InputsChanged.InvokeAsync();
     }
 
-    public UploadDropBox _uploadDropBox = null;
+    private List<FilePathListing> _existingFiles = new List<FilePathListing>();
 
     private async Task OnFilesUploaded(List<FilePathListing> filePathListings)
     {
@@ -557,6 +560,9 @@ public class ArchiveEntryCreatorCard : ComponentBase
     ChipContainer<string> _listedNamesChipContainer = null;
     ChipContainer<string> _defectsChipContainer = null;
     ChipContainer<ArtifactEntry> _assocaitedArtifactsChipContainer = null;
+    MudAutocomplete<string> _tagsBox = null;
+    MudAutocomplete<string> _listedNamesBox = null;
+    MudAutocomplete<string> _defectsBox = null;
 
     public async Task HandleAssociatedDateChipContainerAdd(MouseEventArgs args)
     {
