@@ -222,6 +222,37 @@ public class ArchiveAdminTests : AppComponentTest
         Assert.Equal([$"extra-{token}.png"], dropBox.FindAll(".mud-chip").Select(c => c.TextContent.Trim()));
     }
 
+    [Fact]
+    public async Task An_entrys_drop_box_lists_a_file_uploaded_in_it_once_after_the_stored_ones()
+    {
+        var (form, card, _) = await FormWithAStoredExtraFile();
+        var box = card.FindComponent<UploadDropBox>();
+
+        box.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Png, "photo2.png"));
+        await Click(() => Button(box, "Upload"));
+        form.Render();
+
+        Assert.Equal(3, card.Instance.Model.Files.Count);
+        Assert.Equal(["extra.png", "photo2.png"], box.FindAll(".mud-chip").Select(c => c.TextContent.Trim()));
+    }
+
+    [Fact]
+    public async Task Clear_in_an_entrys_drop_box_leaves_the_card_at_its_main_file_for_the_next_publish()
+    {
+        var (form, card, main) = await FormWithAStoredExtraFile();
+        var box = card.FindComponent<UploadDropBox>();
+        box.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Png, "letter2.png"));
+
+        var clearing = Open(() => Button(box, "Clear"));
+        await Click(() => Button(_dialogs, "Clear"));
+        await clearing;
+
+        Assert.Empty(box.FindAll(".mud-chip"));
+        Assert.Equal([main.Id], card.Instance.Model.Files.Select(f => f.Id));
+        await Get<ArtifactEntrySharedHelpers>().OnGroupingPublished(form.Instance.Model);
+        Assert.Equal([main.Id], await Db(c => c.ArtifactGroupings.Where(g => g.Title == form.Instance.Model.Title).SelectMany(g => g.ChildArtifactEntries).SelectMany(e => e.Files).Select(f => f.Id).ToListAsync()));
+    }
+
     [Theory]
     [InlineData("types")]
     [InlineData("locations")]
@@ -297,6 +328,13 @@ public class ArchiveAdminTests : AppComponentTest
         await Click(() => Button(_dialogs, "Delete"));
         await deleting;
         Assert.Equal(10, await CountOfToken());
+
+        // The deleted rows are no longer counted as ticked.
+        await Click(() => cut.FindAll("tbody tr")[1]);
+        deleting = Open(() => Button(cut, "Delete"));
+        Assert.Contains("Are you sure you want to delete 1 groupings?", _dialogs.Markup);
+        await Click(() => Button(_dialogs, "Cancel"));
+        await deleting;
     }
 
     [Theory]
@@ -363,6 +401,17 @@ public class ArchiveAdminTests : AppComponentTest
         loaded.Title = "";
         await helpers.OnGroupingPublished(loaded);
         Assert.Equal(model.Title + " edited", (await provider.GetGroupingAsync(id))!.Title);
+    }
+
+    /// <summary>The new-grouping form holding one entry whose stored files are main.png and extra.png.</summary>
+    private async Task<(IRenderedComponent<AddArchiveGroupingComponent>, IRenderedComponent<ArchiveEntryCreatorCard>, FilePathListing)> FormWithAStoredExtraFile()
+    {
+        var model = Model(await NewCategory(), $"{Token()} files", "Entry");
+        var files = Get<IFileAccessManager>();
+        var main = await files.UploadFileAsync(new TestFiles.BrowserFile("main.png", Png));
+        model.ArtifactEntries[0].Files = [main, await files.UploadFileAsync(new TestFiles.BrowserFile("extra.png", Png))];
+        var form = Page<AddArchiveGroupingComponent>(p => p.Add(c => c.Model, model));
+        return (form, form.FindComponent<ArchiveEntryCreatorCard>(), main);
     }
 
     /// <summary>Renders MudBlazor's providers (keeping the dialog host) and then the component.</summary>

@@ -151,7 +151,7 @@ public class BlogTests : AppComponentTest
     }
 
     [Fact]
-    public async Task ATickedRowStaysTickedAcrossRendersAndDeleteRemovesOnlyIt()
+    public async Task ATickedRowStaysTickedAcrossRendersAndDeleteRemovesOnlyItAndUnticksIt()
     {
         var ticked = await Create("Quince ticked", "<p>x</p>");
         var kept = await Create("Quince kept", "<p>x</p>");
@@ -170,6 +170,14 @@ public class BlogTests : AppComponentTest
         await deleting;
         await using var db = Db();
         Assert.Equal(new[] { kept.Id }, await db.BlogPosts.Where(p => p.Id == ticked.Id || p.Id == kept.Id).Select(p => p.Id).ToListAsync());
+
+        // The deleted row is no longer counted as ticked.
+        cut.WaitForAssertion(() => Assert.Single(cut.FindAll("tbody tr")));
+        await On(cut, c => c.Find("tbody tr input[type=checkbox]").ChangeAsync(new ChangeEventArgs { Value = true }));
+        deleting = On(cut, c => c.FindAll("button").First(b => b.TextContent.Contains("Delete")).ClickAsync(new MouseEventArgs()));
+        _dialogs.WaitForAssertion(() => Assert.Contains("Are you sure you want to delete 1 posts?", _dialogs.Markup));
+        await On(_dialogs, c => c.FindAll("button").First(b => b.TextContent.Trim() == "Cancel").ClickAsync(new MouseEventArgs()));
+        await deleting;
     }
 
     [Fact]

@@ -288,6 +288,9 @@ public class ArchiveGroupingsTable : ComponentBase
                 // Deletes run one at a time. An exception stops the remaining deletions.
                 await GroupingProvider.DeleteGroupingAsync(grouping.Id);
             }
+
+            // The deleted rows are no longer ticked, so the next prompt counts only new ticks.
+            ClearSelected();
         }
 
         await DataGrid!.ReloadServerData();

@@ -72,6 +72,9 @@ public partial class BlogPostTable
                 await context.BlogPosts.Where(p => p.Id == post.Id)
                     .ExecuteDeleteAsync();
             }
+
+            // The deleted rows are no longer ticked, so the next prompt counts only new ticks.
+            ClearSelected();
         }
 
         // And finally we need to refresh the table to account for the deleted rows

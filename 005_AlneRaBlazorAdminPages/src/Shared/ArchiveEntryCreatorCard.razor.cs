@@ -338,6 +338,7 @@ public class ArchiveEntryCreatorCard : ComponentBase
             paper.AddComponentParameter(310, "FilesUploaded", EventCallback.Factory.Create<List<FilePathListing>>(this, OnFilesUploaded));
             // OnParametersSetAsync picks out the existing extra files.
             paper.AddComponentParameter(311, "ExistingFiles", _existingFiles);
+            paper.AddComponentParameter(312, "ClearClicked", EventCallback.Factory.Create(this, OnFilesCleared));
             paper.CloseComponent();
         }));
         builder.CloseComponent();
@@ -461,7 +462,9 @@ public class ArchiveEntryCreatorCard : ComponentBase
     private async Task OnFilesCleared()
     {
 
-        // Clearing keeps only the main file at index 0; all extra files are removed.
+        // Clearing keeps only the main file at index 0; all extra files are removed, and the drop
+        // box lists none of them.
+        _existingFiles = new List<FilePathListing>();
         if (MainFilePath != null)
         {
             Model.Files = new List<FilePathListing>() { MainFilePath };
