@@ -206,9 +206,7 @@ public class ArchiveAdminTests : AppComponentTest
     public async Task The_edit_dialog_lists_an_entrys_extra_files()
     {
         var token = Token();
-        var model = Model(await NewCategory(), $"{token} extras", "Entry");
-        var files = Get<IFileAccessManager>();
-        model.ArtifactEntries[0].Files = [await files.UploadFileAsync(new TestFiles.BrowserFile("main.png", Png)), await files.UploadFileAsync(new TestFiles.BrowserFile($"extra-{token}.png", Png))];
+        var model = await ModelWithAStoredExtraFile($"{token} extras");
         await Get<ArtifactEntrySharedHelpers>().OnGroupingPublished(model);
         var cut = Page<ArchiveGroupingsTable>();
         var terms = cut.FindComponent<ArchiveSearchBar>().Find("input");
@@ -219,28 +217,31 @@ public class ArchiveAdminTests : AppComponentTest
         _ = Open(() => cut.FindAll("tbody tr")[0].QuerySelectorAll("button").Last());
 
         var dropBox = _dialogs.FindComponent<ArchiveEntryCreatorCard>().FindComponent<UploadDropBox>();
-        Assert.Equal([$"extra-{token}.png"], dropBox.FindAll(".mud-chip").Select(c => c.TextContent.Trim()));
+        Assert.Equal(["extra.png"], dropBox.FindAll(".mud-chip").Select(c => c.TextContent.Trim()));
     }
 
     [Fact]
     public async Task An_entrys_drop_box_lists_a_file_uploaded_in_it_once_after_the_stored_ones()
     {
-        var (form, card, _) = await FormWithAStoredExtraFile();
-        var box = card.FindComponent<UploadDropBox>();
+        var model = await ModelWithAStoredExtraFile(Token());
+        var form = Page<AddArchiveGroupingComponent>(p => p.Add(c => c.Model, model));
+        var box = form.FindComponent<ArchiveEntryCreatorCard>().FindComponent<UploadDropBox>();
 
         box.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Png, "photo2.png"));
         await Click(() => Button(box, "Upload"));
         form.Render();
 
-        Assert.Equal(3, card.Instance.Model.Files.Count);
+        Assert.Equal(3, model.ArtifactEntries[0].Files.Count);
         Assert.Equal(["extra.png", "photo2.png"], box.FindAll(".mud-chip").Select(c => c.TextContent.Trim()));
     }
 
     [Fact]
     public async Task Clear_in_an_entrys_drop_box_leaves_the_card_at_its_main_file_for_the_next_publish()
     {
-        var (form, card, main) = await FormWithAStoredExtraFile();
-        var box = card.FindComponent<UploadDropBox>();
+        var model = await ModelWithAStoredExtraFile(Token());
+        var main = model.ArtifactEntries[0].Files[0];
+        var form = Page<AddArchiveGroupingComponent>(p => p.Add(c => c.Model, model));
+        var box = form.FindComponent<ArchiveEntryCreatorCard>().FindComponent<UploadDropBox>();
         box.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Png, "letter2.png"));
 
         var clearing = Open(() => Button(box, "Clear"));
@@ -248,9 +249,9 @@ public class ArchiveAdminTests : AppComponentTest
         await clearing;
 
         Assert.Empty(box.FindAll(".mud-chip"));
-        Assert.Equal([main.Id], card.Instance.Model.Files.Select(f => f.Id));
-        await Get<ArtifactEntrySharedHelpers>().OnGroupingPublished(form.Instance.Model);
-        Assert.Equal([main.Id], await Db(c => c.ArtifactGroupings.Where(g => g.Title == form.Instance.Model.Title).SelectMany(g => g.ChildArtifactEntries).SelectMany(e => e.Files).Select(f => f.Id).ToListAsync()));
+        Assert.Equal([main.Id], model.ArtifactEntries[0].Files.Select(f => f.Id));
+        await Get<ArtifactEntrySharedHelpers>().OnGroupingPublished(model);
+        Assert.Equal([main.Id], await Db(c => c.ArtifactGroupings.Where(g => g.Title == model.Title).SelectMany(g => g.ChildArtifactEntries).SelectMany(e => e.Files).Select(f => f.Id).ToListAsync()));
     }
 
     [Theory]
@@ -403,15 +404,13 @@ public class ArchiveAdminTests : AppComponentTest
         Assert.Equal(model.Title + " edited", (await provider.GetGroupingAsync(id))!.Title);
     }
 
-    /// <summary>The new-grouping form holding one entry whose stored files are main.png and extra.png.</summary>
-    private async Task<(IRenderedComponent<AddArchiveGroupingComponent>, IRenderedComponent<ArchiveEntryCreatorCard>, FilePathListing)> FormWithAStoredExtraFile()
+    /// <summary>A grouping of one entry whose stored files are main.png and extra.png.</summary>
+    private async Task<ArtifactGroupingValidationModel> ModelWithAStoredExtraFile(string title)
     {
-        var model = Model(await NewCategory(), $"{Token()} files", "Entry");
+        var model = Model(await NewCategory(), title, "Entry");
         var files = Get<IFileAccessManager>();
-        var main = await files.UploadFileAsync(new TestFiles.BrowserFile("main.png", Png));
-        model.ArtifactEntries[0].Files = [main, await files.UploadFileAsync(new TestFiles.BrowserFile("extra.png", Png))];
-        var form = Page<AddArchiveGroupingComponent>(p => p.Add(c => c.Model, model));
-        return (form, form.FindComponent<ArchiveEntryCreatorCard>(), main);
+        model.ArtifactEntries[0].Files = [await files.UploadFileAsync(new TestFiles.BrowserFile("main.png", Png)), await files.UploadFileAsync(new TestFiles.BrowserFile("extra.png", Png))];
+        return model;
     }
 
     /// <summary>Renders MudBlazor's providers (keeping the dialog host) and then the component.</summary>
@@ -459,10 +458,10 @@ public class ArchiveAdminTests : AppComponentTest
         return input.InvokeAsync(() => input.Instance.ValueChanged.InvokeAsync(value));
     }
 
-    /// <summary>Clicks what opens a dialog; the returned task ends once the dialog is answered.</summary>
     /// <summary>Finds and clicks on the renderer's thread, so no render comes in between.</summary>
     private Task Click(Func<IElement> element) => _dialogs.InvokeAsync(() => element().ClickAsync(new()));
 
+    /// <summary>Clicks what opens a dialog; the returned task ends once the dialog is answered.</summary>
     private Task Open(Func<IElement> element)
     {
         var clicked = _dialogs.InvokeAsync(() => element().ClickAsync(new()));
