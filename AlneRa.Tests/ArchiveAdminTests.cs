@@ -404,6 +404,31 @@ public class ArchiveAdminTests : AppComponentTest
         Assert.Equal(model.Title + " edited", (await provider.GetGroupingAsync(id))!.Title);
     }
 
+    [Fact]
+    public async Task A_related_artifact_is_found_by_its_identifier_linked_and_loaded_again()
+    {
+        var token = Token();
+        var category = await NewCategory();
+        var helpers = Get<ArtifactEntrySharedHelpers>();
+        var other = Model(category, "Linked " + token, "Linked entry");
+        other.IdentifierFieldValues[0].Value = token;
+        await helpers.OnGroupingPublished(other);
+        var model = Model(category, "Linking " + token, "Entry");
+        var form = Page<AddArchiveGroupingComponent>(p => p.Add(c => c.Model, model));
+        var box = form.FindComponent<MudAutocomplete<ArtifactEntry>>();
+
+        var found = Assert.Single(await box.Instance.SearchFunc!(token.ToUpper(), default));
+        await box.InvokeAsync(() => box.Instance.ValueChanged.InvokeAsync(found));
+        Assert.Equal($"{token}-2", box.Find("input").GetAttribute("value"));
+        await box.InvokeAsync(() => box.Find("input").KeyDownAsync(Key.Enter));
+        Assert.Contains(form.FindAll(".mud-chip"), c => c.TextContent == $"{token}-2");
+
+        await helpers.OnGroupingPublished(model);
+        var id = await Db(c => c.ArtifactGroupings.Where(g => g.Title == model.Title).Select(g => g.Id).SingleAsync());
+        var loaded = ArtifactGroupingValidationModel.ToValidationModel((await Get<IArtifactGroupingProvider>().GetGroupingAsync(id))!);
+        Assert.Equal([found.Id], loaded.ArtifactEntries[0].RelatedArtifacts.Select(a => a.Id));
+    }
+
     /// <summary>A grouping of one entry whose stored files are main.png and extra.png.</summary>
     private async Task<ArtifactGroupingValidationModel> ModelWithAStoredExtraFile(string title)
     {

@@ -246,6 +246,7 @@ public class ArchiveGroupingsTable : ComponentBase
         ArtifactGrouping model = await GroupingProvider.GetGroupingAsync(row.Id);
 
         parameters.Add("Model", ArtifactGroupingValidationModel.ToValidationModel(model));
+        parameters.Add("IsUpdate", true);
 
         // Add Dialog Options
         DialogOptions options = new DialogOptions()

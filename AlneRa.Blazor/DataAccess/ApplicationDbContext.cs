@@ -63,6 +63,7 @@ public class ApplicationDbContext : IdentityDbContext<ApplicationUser>
             entry.HasMany(e => e.Tags).WithMany();
             entry.HasMany(e => e.ListedNames).WithMany();
             entry.HasMany(e => e.Defects).WithMany();
+            entry.HasMany(e => e.RelatedArtifacts).WithMany();
         });
 
         builder.Entity<SearchPageSliderEntry>().HasMany(s => s.FilterTags).WithMany();

@@ -41,4 +41,9 @@ public class ArtifactEntry
     public List<ArtifactDefect> Defects { get; set; } = [];
 
     public List<DateTime> AssociatedDates { get; set; } = [];
+
+    /// <summary>
+    /// The other entries this one is linked to (the entry card's Related Artifacts).
+    /// </summary>
+    public List<ArtifactEntry> RelatedArtifacts { get; set; } = [];
 }

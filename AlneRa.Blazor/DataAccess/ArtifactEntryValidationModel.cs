@@ -59,6 +59,7 @@ public class ArtifactEntryValidationModel
             ListedNames = entry.ListedNames.Select(n => n.Name).ToList(),
             AssociatedDates = entry.AssociatedDates.ToList(),
             Defects = entry.Defects.Select(d => d.Name).ToList(),
+            RelatedArtifacts = entry.RelatedArtifacts.ToList(),
             FileTextContent = entry.FileTextContent ?? string.Empty,
             Files = entry.Files.ToList(),
         };

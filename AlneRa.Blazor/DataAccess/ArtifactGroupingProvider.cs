@@ -48,6 +48,7 @@ public class ArtifactGroupingProvider : IArtifactGroupingProvider
             .Include(g => g.ChildArtifactEntries).ThenInclude(e => e.Tags)
             .Include(g => g.ChildArtifactEntries).ThenInclude(e => e.ListedNames)
             .Include(g => g.ChildArtifactEntries).ThenInclude(e => e.Defects)
+            .Include(g => g.ChildArtifactEntries).ThenInclude(e => e.RelatedArtifacts)
             .Include(g => g.ChildArtifactEntries).ThenInclude(e => e.Type)
             .Include(g => g.ChildArtifactEntries).ThenInclude(e => e.StorageLocation)
             .AsSplitQuery()

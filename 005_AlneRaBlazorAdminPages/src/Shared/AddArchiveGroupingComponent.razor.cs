@@ -477,13 +477,16 @@ namespace AlneRa.Blazor.AdminPages.Shared
                 StateHasChanged();
             }
 
-            // Cleared after the reset so the errors an empty model produces on revalidation are
-            // not shown straight after publishing.
-            ValidationResults = new List<ValidationResult>();
+            // Set after the reset: a failed validation shows its reasons, and after a publish the
+            // errors an empty model produces on revalidation are not shown straight away.
+            ValidationResults = validationResult;
 
-            // Raised whether or not validation passed, and after any navigation has been
-            // requested.
-            await GroupingPublished.InvokeAsync(oldModel);
+            // Raised only when the grouping passed validation (IsValid now describes the reset
+            // model), after any navigation has been requested.
+            if (validationResult.Count == 0)
+            {
+                await GroupingPublished.InvokeAsync(oldModel);
+            }
         }
 
         /// <summary>
@@ -492,15 +495,10 @@ namespace AlneRa.Blazor.AdminPages.Shared
         /// <param name="args">The arguments to the on click event.</param>
         private void CancelClicked(MouseEventArgs args)
         {
+            // Without a BackLink there is no page to go back to, and Cancel does nothing.
             if (BackLink != null)
             {
                 NavigationManager.NavigateTo(BackLink);
-            }
-            else
-            {
-                // Cancel without a BackLink throws from the click handler instead of doing
-                // nothing.
-                throw new ArgumentNullException("No back link provided for the add archive item page.");
             }
         }
         

@@ -27,7 +27,7 @@ public class AddGroupingDialog : ComponentBase
         {
             title.OpenComponent<MudText>(2);
             title.AddComponentParameter(3, "Typo", Typo.h6);
-            title.AddAttribute(4, "ChildContent", (RenderFragment)(text => text.AddContent(5, "Edit a Grouping")));
+            title.AddAttribute(4, "ChildContent", (RenderFragment)(text => text.AddContent(5, IsUpdate ? "Edit a Grouping" : "Add a Grouping")));
             title.CloseComponent();
         }));
 

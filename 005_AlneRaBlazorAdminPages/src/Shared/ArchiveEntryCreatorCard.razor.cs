@@ -318,6 +318,9 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 input.AddComponentParameter(275, "CoerceValue", false);
                 input.AddComponentParameter(276, "Placeholder", "Link artifact groupings...");
                 input.AddComponentParameter(277, "ShowProgressIndicator", true);
+                // Stored entries are offered, and shown once picked, by their ArtifactIdentifier.
+                input.AddComponentParameter(278, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<ArtifactEntry>>>(Helpers.SearchRelatedArtifacts));
+                input.AddComponentParameter(279, "ToStringFunc", new Func<ArtifactEntry, string>(artifact => artifact?.ArtifactIdentifier));
                 input.CloseComponent();
             }));
             paper.AddComponentReferenceCapture(278, value => _assocaitedArtifactsChipContainer = (ChipContainer<ArtifactEntry>)value);

@@ -66,8 +66,8 @@ public class CategoriesListComponent : ComponentBase
                     listBuilder.AddAttribute(17, "ChildContent", (RenderFragment)(itemBuilder =>
                     {
                         itemBuilder.AddContent(18, category.Name);
-                        // The delete button sits inside the list item, so a click on it may also
-                        // reach the item's OnClick and raise both callbacks.
+                        // The delete button sits inside the list item; MudIconButton stops its
+                        // click there, so the item's OnClick does not also run.
                         if (ShowDeleteButton)
                         {
                             itemBuilder.OpenElement(19, "MudListItemMeta");

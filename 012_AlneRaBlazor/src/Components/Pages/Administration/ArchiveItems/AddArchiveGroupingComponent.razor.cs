@@ -371,15 +371,16 @@ namespace AlneRa.Blazor.Components.Pages.Administration.ArchiveItems
 
         /// <summary>
         /// Validates, navigates if valid and ForwardLink is set, clears if valid and ClearOnPublish
-        /// is set, and then always raises GroupingPublished, even when validation failed.
+        /// is set, and then raises GroupingPublished if valid.
         /// </summary>
         private async Task PublishClicked(MouseEventArgs args)
         {
             ValidationContext context = new ValidationContext(Model);
             List<ValidationResult> results = [];
             // This overload leaves validateAllProperties false, so only [Required] is checked on
-            // properties; the error list is not kept.
+            // properties; the errors are shown as the form's alerts.
             IsValid = Validator.TryValidateObject(Model, context, results);
+            ValidationResults = results;
 
             // Held before the model can be replaced, so the callback receives the filled grouping
             // and not the empty one.
@@ -405,21 +406,21 @@ namespace AlneRa.Blazor.Components.Pages.Administration.ArchiveItems
                 StateHasChanged();
             }
 
-            await GroupingPublished.InvokeAsync(oldModel);
+            // The clear revalidates the new, empty model, so the results of this check decide.
+            if (results.Count == 0)
+            {
+                await GroupingPublished.InvokeAsync(oldModel);
+            }
         }
 
         /// <summary>
-        /// With no BackLink set, pressing Cancel throws instead of doing nothing.
+        /// With no BackLink set, pressing Cancel does nothing.
         /// </summary>
         private void CancelClicked(MouseEventArgs args)
         {
             if (BackLink is not null)
             {
                 NavigationManager.NavigateTo(BackLink);
-            }
-            else
-            {
-                throw new ArgumentNullException("No back link provided for the add archive item page.");
             }
         }
 

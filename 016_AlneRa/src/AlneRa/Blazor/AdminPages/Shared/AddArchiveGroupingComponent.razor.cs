@@ -40,7 +40,8 @@ public partial class AddArchiveGroupingComponent
     {
         // Clearing first keeps repeated parameter updates from appending duplicate categories.
         this.Categories.Clear();
-        this.Categories.AddRange(new ArchiveContext().ArchiveCategories);
+        using ArchiveContext context = new();
+        this.Categories.AddRange(context.ArchiveCategories);
 
         await base.OnParametersSetAsync();
     }

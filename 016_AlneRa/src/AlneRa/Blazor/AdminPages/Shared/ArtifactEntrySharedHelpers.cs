@@ -106,12 +106,28 @@ namespace AlneRa.Blazor.AdminPages.Shared
             return locations.ToList();
         }
 
+        public async Task<IEnumerable<ArtifactEntry>> SearchRelatedArtifacts(string value, CancellationToken cancellationToken)
+        {
+            if (string.IsNullOrEmpty(value))
+                return [];
+
+            using var connection = _contextFactory.CreateDbContext();
+            // Entries are found by the identifier that the related artifacts' chips show.
+            var artifacts =
+                connection
+                    .ArtifactEntries
+                    .Where(p => p.ArtifactIdentifier.ToLower()
+                    .Contains(value.ToLower()))
+                    .Take(10);
+            return artifacts.ToList();
+        }
+
         /// <summary>
         /// Stores a published grouping with its entries: a new grouping when the model has no id,
         /// otherwise the stored grouping with that id is updated. Types, storage locations, tags,
-        /// listed names and defects are reused by name. The search vectors the /search filters
-        /// match are rebuilt afterwards. A model that does not validate is not stored, since the
-        /// form raises GroupingPublished whether or not validation passed.
+        /// listed names and defects are reused by name, related artifacts are linked by id. The
+        /// search vectors the /search filters match are rebuilt afterwards. A model that does not
+        /// validate is not stored, since the edit dialog's OK hands its model over unvalidated.
         /// </summary>
         public async Task OnGroupingPublished(ArtifactGroupingValidationModel model)
         {
@@ -129,6 +145,7 @@ namespace AlneRa.Blazor.AdminPages.Shared
                     .Include(g => g.ChildArtifactEntries).ThenInclude(e => e.Tags)
                     .Include(g => g.ChildArtifactEntries).ThenInclude(e => e.ListedNames)
                     .Include(g => g.ChildArtifactEntries).ThenInclude(e => e.Defects)
+                    .Include(g => g.ChildArtifactEntries).ThenInclude(e => e.RelatedArtifacts)
                     .AsSplitQuery()
                     .SingleAsync(g => g.Id == model.Id);
             }
@@ -192,6 +209,9 @@ namespace AlneRa.Blazor.AdminPages.Shared
                 var fileIds = item.Files.Select(f => f.Id).ToList();
                 var files = await connection.ArtifactFilePaths.Where(f => fileIds.Contains(f.Id)).ToListAsync();
                 SetItems(entry.Files, files);
+
+                var relatedIds = item.RelatedArtifacts.Select(a => a.Id).ToList();
+                SetItems(entry.RelatedArtifacts, await connection.ArtifactEntries.Where(a => relatedIds.Contains(a.Id)).ToListAsync());
             }
 
             await connection.SaveChangesAsync();

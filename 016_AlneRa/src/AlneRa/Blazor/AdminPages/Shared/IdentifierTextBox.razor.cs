@@ -25,14 +25,14 @@ namespace AlneRa.Blazor.AdminPages.Shared
         /// </summary>
         public string? Value =>
             string.Join(FieldSeparator, IdentifierFields
-                                  .Select(f => f.TextField.Value)
+                                  .Select(f => f.Value)
                                   .Where(s => !string.IsNullOrEmpty(s))
                                   );
 
         protected override void OnParametersSet()
         {
-            // True only when every field is valid; an empty field list counts as valid.
-            IsValid = IdentifierFields.All(f => f.IsValid);
+            // True only when every field is filled in; an empty field list counts as valid.
+            IsValid = IdentifierFields.All(f => !string.IsNullOrEmpty(f.Value));
         }
     }
 }
