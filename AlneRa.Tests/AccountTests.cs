@@ -372,6 +372,20 @@ public class AccountTests(SiteFactory site) : AppComponentTest(site)
         Assert.NotNull(await WithUsersAsync(users => users.FindByEmailAsync(Admin)));
     }
 
+    [Fact]
+    public async Task SelectedItemsReturnsTheSelectedUserAndSkipsItOnceDeleted()
+    {
+        var email = await CreateUserAsync("selected");
+        var (_, table) = await RenderTableAsync(email);
+        table.WaitForAssertion(() => Assert.Contains(email, table.Markup), Wait);
+        await table.InvokeAsync(() => table.FindAll("tbody tr").First(r => r.TextContent.Contains(email)).QuerySelector("td")!.Click());
+
+        Assert.Equal(new[] { email }, (await table.InvokeAsync(() => table.Instance.SelectedItems())).Select(u => u.Email));
+        await WithUsersAsync(async users => await users.DeleteAsync((await users.FindByEmailAsync(email))!));
+        Assert.Empty(await table.InvokeAsync(() => table.Instance.SelectedItems()));
+        Assert.Contains(Snackbars(), s => s.Message.EndsWith("no longer exists in the database."));
+    }
+
     // ---- helpers ----
 
     private HttpClient Client() => Site.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });

@@ -139,12 +139,13 @@ public partial class UsersTable : ComponentBase
 
     private async Task<GridData<UserDto>> ServerReload(GridState<UserDto> state)
     {
-        var context = await ContextFactory!.CreateDbContextAsync();
+        await using var context = await ContextFactory!.CreateDbContextAsync();
         int count = await context!.Users.CountAsync();
 
         // Only one page of users is read per call. Page 2 with PageSize 10 skips 20 rows and takes
-        // up to 10, while count gives the pager the full total.
-        var items = await context!.Users.Skip(state.Page * state.PageSize).Take(state.PageSize).Select(user => new UserDto {
+        // up to 10, while count gives the pager the full total. The rows are ordered by id, so each
+        // user stays on one page.
+        var items = await context!.Users.OrderBy(user => user.Id).Skip(state.Page * state.PageSize).Take(state.PageSize).Select(user => new UserDto {
             Id = user.Id,
             Username = user.UserName,
             Roles = (from userRole in context.UserRoles
@@ -212,7 +213,14 @@ public partial class UsersTable : ComponentBase
                     Snackbar!.Add("Failed to update username.", Severity.Error);
                     return;
                 }
-                await UserManager!.SetEmailAsync(appUser, newUserDto.Username);
+                var emailResult = await UserManager!.SetEmailAsync(appUser, newUserDto.Username);
+                if (emailResult is null || emailResult.Errors.Any())
+                {
+                    // The refused address stays on the tracked user too: read the user back.
+                    await UserStoreContext!.Entry(appUser).ReloadAsync();
+                    Snackbar!.Add("Failed to update user's email address.", Severity.Error);
+                    return;
+                }
                 // A token is generated and used at once so the new address counts as confirmed
                 // without sending any mail.
                 var emailConfirmationToken = await UserManager!.GenerateEmailConfirmationTokenAsync(appUser);
@@ -262,7 +270,7 @@ public partial class UsersTable : ComponentBase
 
     private async Task OnDeleteClicked(UserDto row)
     {
-        var context = await ContextFactory!.CreateDbContextAsync();
+        await using var context = await ContextFactory!.CreateDbContextAsync();
         // FirstAsync throws if no role named "Admin" exists, so deleting needs that role to be
         // present.
         var adminRole = await context!.Roles.FirstAsync(r => r.Name == "Admin");
@@ -321,7 +329,7 @@ public partial class UsersTable : ComponentBase
             // Each selected row gets its own short-lived context, which is disposed when the loop
             // iteration ends.
             await using var context = await ContextFactory!.CreateDbContextAsync();
-            var user = await context!.Users.Where(user => user.Id == row.Id).FirstAsync();
+            var user = await context!.Users.Where(user => user.Id == row.Id).FirstOrDefaultAsync();
             if (user is null)
             {
                 Snackbar!.Add($"User with id {row.Id} no longer exists in the database.", Severity.Error);
@@ -339,7 +347,7 @@ public partial class UsersTable : ComponentBase
     /// <param name="postsToSelect"> A list of users to set as selected elements</param>
     public async Task SetSelectedItemsAsync(IEnumerable<ApplicationUser> postsToSelect)
     {
-        var context = await ContextFactory!.CreateDbContextAsync();
+        await using var context = await ContextFactory!.CreateDbContextAsync();
         // The projection is lazy. Role lookups run while the HashSet is being filled, and the
         // context has to stay open until then.
         var rowElementsToSelect = postsToSelect.Select(user =>

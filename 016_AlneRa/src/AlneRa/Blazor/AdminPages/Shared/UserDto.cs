@@ -24,7 +24,7 @@ namespace AlneRa.Blazor.AdminPages.Shared
                 NormalizedUserName = user.Username.ToUpperInvariant(),
                 UserName = user.Username,
                 Email = user.Username,
-                Roles = string.Join(',', user.Roles),
+                Roles = string.Join(',', user.Roles ?? []),
             };
         }
     }

@@ -47,7 +47,7 @@ namespace AlneRa.Blazor.AdminPages.Shared
         public async Task<List<ApplicationUser>> SelectedItems()
         {
             // Returns null when the grid has not been set yet.
-            return DataGrid?.SelectedItems.OfType<ApplicationUser>().ToList();
+            return DataGrid?.SelectedItems.Select(UserDto.ToApplicationUser).ToList();
         }
 
         public async Task SetSelectedItemsAsync(IEnumerable<ApplicationUser> postsToSelect)
@@ -55,7 +55,7 @@ namespace AlneRa.Blazor.AdminPages.Shared
             // Clears first so the selection becomes exactly the given items rather than adding to
             // the current ones.
             ClearSelected();
-            DataGrid?.SelectedItems.UnionWith(postsToSelect.OfType<UserDto>());
+            DataGrid?.SelectedItems.UnionWith(postsToSelect.Select(user => new UserDto { Id = user.Id, Username = user.UserName }));
         }
         public void ClearSelected()
         {
