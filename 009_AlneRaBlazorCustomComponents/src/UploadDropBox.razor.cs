@@ -178,7 +178,8 @@ public partial class UploadDropBox
                 await PathProvider.CreateFilePathListingAsync(fileListing);
                 
                 Snackbar.Add($"Uploaded {file.Name}", Severity.Success);
-                UploadsComplete = true;
+                // Complete only once every picked file is stored, so a failed one keeps it false.
+                UploadsComplete = Files.All(_fileToDiskFileName.ContainsKey);
             }
             catch (Exception ex)
             {

@@ -330,7 +330,8 @@ public class UploadDropBox : ComponentBase
                 await PathProvider.CreateFilePathListingAsync(fileListing); // Add the file to the database
                 
                 Snackbar.Add($"Uploaded {file.Name}", Severity.Success);
-                UploadsComplete = true;
+                // Complete only once every picked file is stored, so a failed one keeps it false.
+                UploadsComplete = Files.All(_fileToDiskFileName.ContainsKey);
             }
             catch (Exception ex)
             {
