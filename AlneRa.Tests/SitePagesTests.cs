@@ -53,10 +53,12 @@ public class SitePagesTests : AppComponentTest
         var home = Render<Home>();
 
         Assert.Equal(["Artifacts", "Featured Artifacts", "Blog Posts"], home.FindAll(".mud-grid .mud-button-label").Select(b => b.TextContent.Trim()));
+        Assert.Equal("/#latest-blog-posts", home.FindAll(".mud-grid a.mud-button").Single(b => b.TextContent.Trim() == "Blog Posts").GetAttribute("href"));
         Assert.Equal("Welcome", home.WaitForElement("#home-html").TextContent);
+        // The Blog Posts button leads to the posts.
         home.WaitForAssertion(() => Assert.Equal(
             Enumerable.Range(2, 10).Reverse().Select(i => $"Home post {i}"),
-            home.FindAll(".mud-card .mud-typography-h5").Select(t => t.TextContent)));
+            home.FindAll("#latest-blog-posts .mud-card .mud-typography-h5").Select(t => t.TextContent)));
     }
 
     [Theory]

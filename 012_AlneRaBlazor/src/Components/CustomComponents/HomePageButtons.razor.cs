@@ -87,13 +87,15 @@ namespace AlneRa.Blazor.Components.CustomComponents
                 __builder2.AddAttribute(35, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder3) =>
                 {
                     __builder3.OpenComponent<MudButton>(36);
-                    __builder3.AddComponentParameter(37, "Variant", RuntimeHelpers.TypeCheck<Variant>(Variant.Filled));
-                    __builder3.AddComponentParameter(38, "Color", RuntimeHelpers.TypeCheck<Color>(Color.Primary));
-                    __builder3.AddComponentParameter(39, "FullWidth", RuntimeHelpers.TypeCheck<bool>(true));
-                    __builder3.AddComponentParameter(40, "StartIcon", RuntimeHelpers.TypeCheck<string>(BookIcon));
-                    __builder3.AddAttribute(41, "ChildContent", (RenderFragment)((__builder4) =>
+                    // The home page's latest posts; no page lists all posts.
+                    __builder3.AddComponentParameter(37, "Href", "/#latest-blog-posts");
+                    __builder3.AddComponentParameter(38, "Variant", RuntimeHelpers.TypeCheck<Variant>(Variant.Filled));
+                    __builder3.AddComponentParameter(39, "Color", RuntimeHelpers.TypeCheck<Color>(Color.Primary));
+                    __builder3.AddComponentParameter(40, "FullWidth", RuntimeHelpers.TypeCheck<bool>(true));
+                    __builder3.AddComponentParameter(41, "StartIcon", RuntimeHelpers.TypeCheck<string>(BookIcon));
+                    __builder3.AddAttribute(42, "ChildContent", (RenderFragment)((__builder4) =>
                     {
-                        __builder4.AddContent(42, "Blog Posts");
+                        __builder4.AddContent(43, "Blog Posts");
                     }
                     ));
                     __builder3.CloseComponent();
