@@ -22,20 +22,20 @@ namespace AlneRa.Blazor.ArchiveSearch
             // terms and page 1 is used.
             if (searchTerms.EndsWith("/")) {
                 int page = 1;
-                var lastSlashBeforeTerms = searchTerms.LastIndexOf('/');
+                // The slash before the page number; the trailing slash is left out of the look-up.
+                var lastSlashBeforeTerms = searchTerms[..^1].LastIndexOf('/');
                 if (lastSlashBeforeTerms+1 < searchTerms.Length) {
-                    // Takes the text between the last '/' and the end, but since the value ends in
-                    // '/', LastIndexOf finds that final slash, so this range can come out empty or
-                    // reversed.
-                    var pageText = searchTerms[(searchTerms.LastIndexOf('/') + 1)..^1];
+                    // Takes the text between that slash and the trailing one: "cats/3/" gives "3".
+                    var pageText = searchTerms[(lastSlashBeforeTerms + 1)..^1];
 
                     // TryParse sets page to 0 on failure, so it is put back to 1.
                     if (!int.TryParse(pageText, out page))
                         page = 1;
                 }
-                // A slash at index 0 leaves no terms before it, so the terms become empty.
+                // No slash before the page number, or one at index 0, leaves no terms, so the terms
+                // become empty.
                 if (lastSlashBeforeTerms > 0) {
-                    searchTerms = searchTerms[..(searchTerms.LastIndexOf('/'))];
+                    searchTerms = searchTerms[..lastSlashBeforeTerms];
                 } else {
                     searchTerms = "";
                 }
@@ -57,9 +57,9 @@ namespace AlneRa.Blazor.ArchiveSearch
 
             var searchTerms = this.SearchTerms;
             searchTerms ??= "";
-            // Drops the trailing page marker so the search bar shows only the terms.
+            // Drops the trailing page marker ("/3/") so the search bar shows only the terms.
             if (searchTerms.EndsWith("/")) {
-                searchTerms = searchTerms[..(searchTerms.LastIndexOf('/'))];
+                searchTerms = searchTerms[..Math.Max(searchTerms[..^1].LastIndexOf('/'), 0)];
             }
             base.BuildRenderTree(__builder);
 

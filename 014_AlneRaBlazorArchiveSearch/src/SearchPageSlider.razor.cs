@@ -22,11 +22,11 @@ namespace AlneRa.Blazor.ArchiveSearch
         private int LastPage { get; set; }
         //Middle Span If falls into the low / high values.
         private int MiddleSpan { get { 
-            // Keeps the current page away from both ends: with LastPage 20 and current 2 this
-            // gives 6, and with current 19 it gives 15.
+            // Keeps the span's centre far enough from both ends that the span stays within the
+            // pages: with LastPage 20 and current 2 this gives 4, and with current 19 it gives 17.
             return Math.Max(
-                Math.Min(this.LastPage - SpanSize + 2, this.SliderEntry.CurrentPage)
-                ,Math.Min(this.SliderEntry.CurrentPage, SpanSize - 1)
+                Math.Min(this.LastPage - MiddleSpanPage + 1, this.SliderEntry.CurrentPage)
+                ,MiddleSpanPage
             );
         } }
 
@@ -49,9 +49,10 @@ namespace AlneRa.Blazor.ArchiveSearch
 
             int diff = (this.SliderEntry.CurrentPage - this.MiddleSpan);
 
-            // With current 10 and MiddleSpan 10, diff is 0 and the span is 7 to 13.
-            this.SliderEntry.FirstSpan = this.MiddleSpan - this.MiddleSpanPage + 1 - diff;
-            this.SliderEntry.LastSpan = this.MiddleSpan + this.MiddleSpanPage - 1 - diff;
+            // The span around the current page moves back by diff towards MiddleSpan: with current
+            // 10 it is 7 to 13, with current 2 it is 1 to 7, and with 19 of 20 it is 14 to 20.
+            this.SliderEntry.FirstSpan = this.SliderEntry.CurrentPage - this.MiddleSpanPage + 1 - diff;
+            this.SliderEntry.LastSpan = this.SliderEntry.CurrentPage + this.MiddleSpanPage - 1 - diff;
 
             return Task.CompletedTask;
         }
