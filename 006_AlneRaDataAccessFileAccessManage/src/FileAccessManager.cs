@@ -38,9 +38,18 @@ namespace AlneRa.DataAccess.FileAccessManager
 
             await using var writeStream = File.Create(filePath);
             // Reading beyond the configured FileSize limit throws, so an oversized upload fails
-            // here and leaves a partial file on disk with no database record.
-            await using var readStream = browserFile.OpenReadStream(FileSize.Value);
-            await readStream.CopyToAsync(writeStream);
+            // here; the partial file is deleted, as it has no database record.
+            try
+            {
+                await using var readStream = browserFile.OpenReadStream(FileSize.Value);
+                await readStream.CopyToAsync(writeStream);
+            }
+            catch
+            {
+                await writeStream.DisposeAsync();
+                File.Delete(filePath);
+                throw;
+            }
 
             var filePathListing = FilePathListing.CreateFromPath(filePath);
             // The id is cleared so the database assigns one on insert.
@@ -88,9 +97,16 @@ namespace AlneRa.DataAccess.FileAccessManager
                 return false;
             }
 
-            // Delete thumbnails if they exist
+            // Delete the file and its thumbnails if they exist
             try
             {
+                var fullPath = Path.Combine(filesFolder.Value, file.Path);
+                if (File.Exists(fullPath))
+                {
+                    File.Delete(fullPath);
+                    logger.LogInformation("Deleted file: {Path}", fullPath);
+                }
+
                 if (!string.IsNullOrEmpty(file.SmallThumbnailPath))
                 {
                     var fullSmallThumbnailPath = Path.Combine(filesFolder.Value, file.SmallThumbnailPath);
@@ -113,10 +129,9 @@ namespace AlneRa.DataAccess.FileAccessManager
             }
             catch (Exception ex)
             {
-                logger.LogError(ex, "Failed to delete thumbnails for file {FileId}", id);
+                logger.LogError(ex, "Failed to delete files for file {FileId}", id);
             }
 
-            // Only the previews are deleted from disk; the uploaded file itself stays.
             archivalDbContext.Remove(file);
             await archivalDbContext.SaveChangesAsync();
             return true;

@@ -64,7 +64,14 @@ public class ImageThumbnailer : IImageThumbnailer
             Sampler = KnownResamplers.Lanczos3 // High quality resampling
         }));
 
-        // Save with quality settings
+        // The preview keeps the original's format, chosen from its extension; JPEG with quality
+        // settings
+        if (Path.GetExtension(outputPath).ToLowerInvariant() is not (".jpg" or ".jpeg"))
+        {
+            await thumbnail.SaveAsync(outputPath);
+            return;
+        }
+
         await thumbnail.SaveAsync(outputPath, new SixLabors.ImageSharp.Formats.Jpeg.JpegEncoder
         {
             Quality = 85 // Good balance of quality and file size

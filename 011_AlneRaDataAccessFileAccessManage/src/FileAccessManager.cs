@@ -96,6 +96,11 @@ public class FileAccessManager : IFileAccessManager
             }
             catch (IOException e)
             {
+                // A copy that failed midway leaves a partial file with no listing, so it goes.
+                if (File.Exists(destinationPath))
+                {
+                    File.Delete(destinationPath);
+                }
                 throw new IOException("Failed to open file stream to write file to disk", e);
             }
 
