@@ -107,8 +107,11 @@ public partial class BlogEditor : ComponentBase
 
         foreach (var tag in post.Tags)
         {
-            // The lookup queries the database only, so a tag added earlier in this loop is not
-            // found here.
+            // A name typed twice is kept once: the lookup below queries the database only, so a
+            // tag added earlier in this loop would not be found there.
+            if (finalTags.Any(t => t.Name == tag.Name))
+                continue;
+
             var existing = await context.BlogPostTags
                 .Where(t => t.Name == tag.Name)
                 .FirstOrDefaultAsync();
@@ -232,6 +235,9 @@ public partial class BlogEditor : ComponentBase
                 if (existing == null)
                 {
                     Snackbar.Add($"Unable to find a post with id {BlogPostModel.Id} in the database, cannot update post!", Severity.Error);
+                    // No post refers to the photo uploaded for it, so it is deleted again.
+                    if (newPhoto != null)
+                        await FileAccessManager.DeleteFileAsync(newPhoto.Id);
                     return;
                 }
 
@@ -265,7 +271,17 @@ public partial class BlogEditor : ComponentBase
 
                 BuildBlogSearchIndex(existing);
             }
-            await context.SaveChangesAsync();
+            try
+            {
+                await context.SaveChangesAsync();
+            }
+            catch
+            {
+                // No post refers to the photo uploaded for it, so it is deleted again.
+                if (newPhoto != null)
+                    await FileAccessManager.DeleteFileAsync(newPhoto.Id);
+                throw;
+            }
 
             // Now that the transaction is guranteed to be committed, we can delete the old photo if any.
             if (oldPhotoToDelete != null)
@@ -310,15 +326,15 @@ public partial class BlogEditor : ComponentBase
     public async Task HandleTagsEnter(KeyboardEventArgs args)
     {
 
-        if (args.Key == "Enter")
+        if (args.Key == "Enter" && !string.IsNullOrWhiteSpace(_tagsInputValue))
         {
             var newTag = new BlogPostTag
             {
                 Name = _tagsInputValue
             };
 
-            // The input is cleared before the tag is added. Pressing Enter on an empty box still
-            // adds a tag with an empty name.
+            // The input is cleared before the tag is added. Pressing Enter on an empty box adds
+            // nothing.
             // A focused MudBlazor field keeps its text when only the bound value changes, so the
             // field itself is cleared.
             await _tagsTextField.Clear();

@@ -15,10 +15,10 @@ namespace AlneRa.Blazor.Components.Pages
         [Inject]
         private IOptions<ApplicationOptions> AppOptions { get; set; } = null!;
         /// <summary>
-        /// This message renders whenever the file cannot be read, and it also shows until the read
-        /// finishes.
+        /// Null until the read finishes; then the file's contents, or a message when the file
+        /// cannot be read.
         /// </summary>
-        private string _htmlContent = "<h1>HTML file not found for about page. Create one at /admin/aboutpageeditor</h1>";
+        private string? _htmlContent;
 
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
@@ -29,9 +29,8 @@ namespace AlneRa.Blazor.Components.Pages
             }
             ));
             __builder.CloseComponent();
-            // An empty file reads as an empty string and renders the loading paragraph instead of
-            // any content.
-            if (string.IsNullOrEmpty(_htmlContent))
+            // The loading paragraph shows until the read finishes; an empty file renders nothing.
+            if (_htmlContent is null)
             {
                 __builder.AddMarkupContent(3, "<p>Loading content...</p>");
             }

@@ -33,9 +33,13 @@ public class ArchiveGroupingDisplay : ComponentBase
 
 	protected override async Task OnParametersSetAsync()
 	{
-        // Throws FormatException when the route segment is not an integer, and OverflowException
-        // when it is out of range. There is no redirect for either case.
-        _groupingId = int.Parse(GroupingIdString);
+        // A route segment that is not an integer, or is out of range, redirects like an unknown id.
+        if (!int.TryParse(GroupingIdString, out int groupingId))
+        {
+            NavigationManager.NavigateTo("/grouping-not-found", false, false);
+            return;
+        }
+        _groupingId = groupingId;
 
  
         using ApplicationDbContext context = await ContextFactory.CreateDbContextAsync();
