@@ -254,6 +254,24 @@ public class ArchiveAdminTests : AppComponentTest
         Assert.Equal([main.Id], await Db(c => c.ArtifactGroupings.Where(g => g.Title == model.Title).SelectMany(g => g.ChildArtifactEntries).SelectMany(e => e.Files).Select(f => f.Id).ToListAsync()));
     }
 
+    [Fact]
+    public async Task A_drop_box_whose_upload_stores_one_file_and_refuses_another_is_not_complete()
+    {
+        var options = Get<IOptions<FileUploadOptions>>().Value;
+        Services.AddSingleton(Options.Create(new FileUploadOptions
+        {
+            MaxUploadSizeBytes = Png.Length, UploadFolderPath = options.UploadFolderPath,
+            ThumbnailFolderPath = options.ThumbnailFolderPath, MaxFileCount = options.MaxFileCount,
+        }));
+        var box = Page<UploadDropBox>();
+        box.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Png, "fits.png"), InputFileContent.CreateFromBinary([.. Png, 0], "too-large.png"));
+
+        await Click(() => Button(box, "Upload"));
+
+        Assert.Equal([Color.Success, Color.Warning], box.FindComponents<MudChip<string>>().Select(c => c.Instance.Color));
+        Assert.False(box.Instance.UploadsComplete);
+    }
+
     [Theory]
     [InlineData("types")]
     [InlineData("locations")]
@@ -498,23 +516,5 @@ public class ArchiveAdminTests : AppComponentTest
     {
         cut.WaitForAssertion(() => Assert.Contains(name, cut.Markup));
         return Open(() => cut.FindAll(".mud-list-item").Single(i => i.TextContent.Contains(name)).QuerySelector("button")!);
-    }
-
-    [Fact]
-    public async Task A_drop_box_whose_upload_stores_one_file_and_refuses_another_is_not_complete()
-    {
-        var options = Get<IOptions<FileUploadOptions>>().Value;
-        Services.AddSingleton(Options.Create(new FileUploadOptions
-        {
-            MaxUploadSizeBytes = Png.Length, UploadFolderPath = options.UploadFolderPath,
-            ThumbnailFolderPath = options.ThumbnailFolderPath, MaxFileCount = options.MaxFileCount,
-        }));
-        var box = Page<UploadDropBox>();
-        box.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromBinary(Png, "fits.png"), InputFileContent.CreateFromBinary([.. Png, 0], "too-large.png"));
-
-        await Click(() => Button(box, "Upload"));
-
-        Assert.Equal([Color.Success, Color.Warning], box.FindComponents<MudChip<string>>().Select(c => c.Instance.Color));
-        Assert.False(box.Instance.UploadsComplete);
     }
 }
