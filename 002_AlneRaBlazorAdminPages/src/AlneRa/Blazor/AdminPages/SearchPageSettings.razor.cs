@@ -17,9 +17,9 @@ namespace AlneRa.Blazor.AdminPages
 
         protected override async Task OnParametersSetAsync()
         {
-            // Runs on every parameter update, so each one replaces the list with a single new
-            // entry and drops earlier edits.
-            SliderEntries = [new SearchPageSliderEntry()];
+            // Runs on every parameter update; only the first starts the list with a single new
+            // entry, so later updates keep the admin's edits.
+            SliderEntries ??= [new SearchPageSliderEntry()];
         }
         public async Task HandleChipContainerEnter<Type>(KeyboardEventArgs args, ChipContainer<Type> container, Type value, Action resetInputAction) 
         {
