@@ -20,7 +20,7 @@ namespace AlneRa.Tests;
 public class AccountTests(SiteFactory site) : AppComponentTest(site)
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
-    private const string Admin = "admin@alnera.local", AdminPassword = "Admin123!", Password = "Secret123!";
+    private const string AdminEmail = "admin@alnera.local", AdminPassword = "Admin123!", Password = "Secret123!";
 
     // ---- sign-in, roles and the account pages (HTTP) ----
 
@@ -30,7 +30,7 @@ public class AccountTests(SiteFactory site) : AppComponentTest(site)
         var client = Client();
 
         var signIn = await PostFormAsync(client, "/Account/Login?ReturnUrl=%2Fadmin", "login",
-            [("Input.Email", Admin), ("Input.Password", AdminPassword)]);
+            [("Input.Email", AdminEmail), ("Input.Password", AdminPassword)]);
         Assert.Equal("/admin", Target(signIn));
         Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/admin")).StatusCode);
 
@@ -365,11 +365,11 @@ public class AccountTests(SiteFactory site) : AppComponentTest(site)
         var other = secondAdmin ? await CreateUserAsync("admin", "Admin") : writer;
         var (dialogs, table) = await RenderTableAsync(writer, other);
 
-        await ClickRowButtonAsync(table, Admin, 1);
+        await ClickRowButtonAsync(table, AdminEmail, 1);
 
         table.WaitForAssertion(() => Assert.Equal(!secondAdmin, Snackbars().Any(s => s.Message == "Cannot delete the only admin user!")), Wait);
         dialogs.WaitForAssertion(() => Assert.Equal(secondAdmin, dialogs.Markup.Contains("Are you sure")), Wait);
-        Assert.NotNull(await WithUsersAsync(users => users.FindByEmailAsync(Admin)));
+        Assert.NotNull(await WithUsersAsync(users => users.FindByEmailAsync(AdminEmail)));
     }
 
     [Fact]
@@ -430,7 +430,7 @@ public class AccountTests(SiteFactory site) : AppComponentTest(site)
     {
         await WithUsersAsync(async users =>
         {
-            foreach (var other in users.Users.Where(u => u.Email != Admin && !keep.Contains(u.Email)).ToList())
+            foreach (var other in users.Users.Where(u => u.Email != AdminEmail && !keep.Contains(u.Email)).ToList())
             {
                 await users.DeleteAsync(other);
             }

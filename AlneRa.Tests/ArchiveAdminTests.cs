@@ -16,7 +16,7 @@ using MudBlazor;
 namespace AlneRa.Tests;
 
 /// <summary>
-/// Issue 4: categories, the new-grouping form with uploads and entry cards, the suggestion boxes
+/// Categories, the new-grouping form with uploads and entry cards, the suggestion boxes
 /// and the groupings table, rendered through bUnit over the started site and its database.
 /// </summary>
 public class ArchiveAdminTests : AppComponentTest
@@ -119,7 +119,7 @@ public class ArchiveAdminTests : AppComponentTest
         await SetValue<MudTextField<string>, string>(card, "Archive Item Title", "First page");
         await SetValue<MudAutocomplete<string>, string>(card, "Storage Location", "Shelf 3");
         await SetValue<MudAutocomplete<string>, string>(card, "Artifact Type", "Diary");
-        // The harmless mistake: the identifier field is still empty.
+        // The identifier field is still empty, so the form shows its alert and Publish stays disabled.
         Assert.Contains("All identifier fields must be filled in.", form.Markup);
         Assert.True(Button(form, "Publish").HasAttribute("disabled"));
         await SetValue<MudTextField<string>, string>(form, "Field 1", "D7");

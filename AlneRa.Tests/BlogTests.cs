@@ -103,7 +103,7 @@ public class BlogTests : AppComponentTest
 
     private string Uri => Services.GetRequiredService<NavigationManager>().Uri;
 
-    // ---- Jobs ----
+    // ---- the posts table, the editor and the post page ----
 
     [Fact]
     public async Task TablePagesThroughPostsAndEditLinksOpenTheEditor()
@@ -276,7 +276,7 @@ public class BlogTests : AppComponentTest
         page.WaitForAssertion(() => Assert.EndsWith("/blog-not-found", Uri));
     }
 
-    // ---- Rules ----
+    // ---- tags, search strings, the main photo and search ----
 
     [Fact]
     public async Task ATagWhoseNameIsStoredIsReused()

@@ -86,7 +86,7 @@ public class PublicArchiveTests : AppComponentTest
     private static List<string> CardTitles(IRenderedComponent<SearchArchive> page) =>
         page.FindAll(".mud-card h5").Select(h => h.TextContent.Trim()).ToList();
 
-    // Job 1: Enter searches, the count shows, the terms go in the address; before that the sliders show.
+    // Enter searches, the count shows, the terms go in the address; before that the sliders show.
     [Fact]
     public async Task SearchPageShowsSlidersThenSearchesOnEnter()
     {
@@ -174,7 +174,7 @@ public class PublicArchiveTests : AppComponentTest
         slider.WaitForAssertion(() => Assert.Equal(expected, slider.FindAll(".mud-card h5").Select(h => h.TextContent.Trim())), Wait);
     }
 
-    // Job 2: the grouping page, its carousel height, entries, chips and downloads; each view counts once.
+    // The grouping page, its carousel height, entries, chips and downloads; each view counts once.
     [Fact]
     public async Task GroupingPageShowsTheGroupingAndCountsEachView()
     {
@@ -219,7 +219,7 @@ public class PublicArchiveTests : AppComponentTest
         Assert.Contains("src=\"/api/files/2\"", carousel.Markup);
     }
 
-    // Job 3: the result card with the small image of the grouping's first file, linking to its page.
+    // The result card with the small image of the grouping's first file, linking to its page.
     [Fact]
     public async Task ResultCardShowsTheFirstFileAndLinksToTheGrouping()
     {
@@ -265,7 +265,7 @@ public class PublicArchiveTests : AppComponentTest
         }
     }
 
-    // Job 4: the stored file with its type.
+    // The files API: the stored file with its type.
     [Fact]
     public async Task FilesApiServesTheStoredFile()
     {
