@@ -343,11 +343,11 @@ public class ArchiveGroupingsTable : ComponentBase
         };
     }
 
-    private async Task OnSearchTermsChanged(string args)
+    private async Task OnSearchTermsChanged(string terms)
     {
         // Stored before the reload because ServerReload reads it. An empty string returns the grid
         // to plain paging.
-        _searchString = args;
+        _searchString = terms;
         // Refresh the table
         await DataGrid!.ReloadServerData();
     }

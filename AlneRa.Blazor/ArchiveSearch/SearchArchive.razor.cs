@@ -106,8 +106,7 @@ namespace AlneRa.Blazor.ArchiveSearch
             // Each query gets its own short-lived context, because a Blazor component may issue
             // overlapping calls and a context cannot be shared between them.
             await using var context = await ContextFactory.CreateDbContextAsync();
-            var query = context.ArtifactGroupings.Where(_currentFilterPredicate);
-            _totalResults = await query.CountAsync();
+            _totalResults = await context.ArtifactGroupings.Where(_currentFilterPredicate).CountAsync();
             // The double cast avoids integer division; 0 results gives 0 pages.
             _totalPages = (int)Math.Ceiling(_totalResults / (double)PageSize);
             await LoadPageAsync(1);
@@ -132,13 +131,12 @@ namespace AlneRa.Blazor.ArchiveSearch
             await using var context = await ContextFactory.CreateDbContextAsync();
             // The predicate reused here is the same one the count used, so page contents and the
             // page total agree.
-            var query = context.ArtifactGroupings
+            _artifactGroupings = await context.ArtifactGroupings
                 .Where(_currentFilterPredicate)
                 .Include(x => x.ChildArtifactEntries)
                 .ThenInclude(x => x.Files)
-                .OrderBy(x => x.Id);
-
-            _artifactGroupings = await query.Skip((_currentPage - 1) * PageSize).Take(PageSize).ToListAsync();
+                .OrderBy(x => x.Id)
+                .Skip((_currentPage - 1) * PageSize).Take(PageSize).ToListAsync();
             StateHasChanged();
         }
 

@@ -36,7 +36,7 @@ namespace AlneRa.Blazor.ArchiveSearch
             int requiredTagCount = requiredTagIds.Count;
 
             // Query ArtifactGroupings where at least one child entry has all the required tags
-            var query = context.ArtifactGroupings
+            ArtifactGroupings = await context.ArtifactGroupings
                 .Include(g => g.ChildArtifactEntries)
                     .ThenInclude(e => e.Tags)
                 .Include(g => g.ChildArtifactEntries)
@@ -46,9 +46,8 @@ namespace AlneRa.Blazor.ArchiveSearch
                         entry.Tags.Count(tag => requiredTagIds.Contains(tag.Id)) == requiredTagCount
                     )
                 )
-                .AsSplitQuery();
-
-            ArtifactGroupings = await query.ToListAsync();
+                .AsSplitQuery()
+                .ToListAsync();
             StateHasChanged();
         }
     }

@@ -78,7 +78,7 @@ public partial class BlogEditor : ComponentBase
     /// <summary>
     /// Execute post-render logic
     /// </summary>
-    /// <param name="firstRender">weather this is the first render of the component</param>
+    /// <param name="firstRender">whether this is the first render of the component</param>
     /// <returns></returns>
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
@@ -283,7 +283,7 @@ public partial class BlogEditor : ComponentBase
                 throw;
             }
 
-            // Now that the transaction is guranteed to be committed, we can delete the old photo if any.
+            // Now that the transaction is guaranteed to be committed, we can delete the old photo if any.
             if (oldPhotoToDelete != null)
                 try
                 {

@@ -131,10 +131,10 @@ public partial class BlogPostTable
         };
     }
 
-    private async Task OnSearchTermsChanged(string args)
+    private async Task OnSearchTermsChanged(string terms)
     {
         // The next reload reads this field, so it must be set before the reload call.
-        _searchString = args;
+        _searchString = terms;
         await DataGrid.ReloadServerData();
     }
 
@@ -144,7 +144,7 @@ public partial class BlogPostTable
     /// <returns></returns>
     public async Task<List<BlogPost>> SelectedItems()
     {
-        List<BlogPost> selectedGroupings = new List<BlogPost>();
+        List<BlogPost> selectedPosts = new List<BlogPost>();
         foreach (var row in DataGrid.SelectedItems)
         {
             // A fresh context per row, so each lookup sees current database state.
@@ -163,10 +163,10 @@ public partial class BlogPostTable
             }
             else
             {
-                selectedGroupings.Add(post);
+                selectedPosts.Add(post);
             }
         }
-        return selectedGroupings;
+        return selectedPosts;
     }
 
     public Task SetSelectedItemsAsync(IEnumerable<BlogPost> postsToSelect)

@@ -67,13 +67,12 @@ public class LatestBlogPostsSlider : ComponentBase
         // other concurrent renders on the same circuit.
         await using var context = await ContextFactory.CreateDbContextAsync();
         
-        var query = context.BlogPosts
-            .Include(p => p.MainPhoto)
-            .OrderByDescending(p => p.CreationTime)
-            .Take(10);
-        
         // Until this query finishes the list is empty, so the first render shows the title and
         // divider with no cards.
-        BlogPosts = await query.ToListAsync();
+        BlogPosts = await context.BlogPosts
+            .Include(p => p.MainPhoto)
+            .OrderByDescending(p => p.CreationTime)
+            .Take(10)
+            .ToListAsync();
     }
 }

@@ -11,10 +11,10 @@ public class FilesController : ControllerBase
     /// This is a factory rather than a shared context, so each request creates and disposes its own
     /// DbContext.
     /// </summary>
-    private readonly IDbContextFactory<ApplicationDbContext> _context;
+    private readonly IDbContextFactory<ApplicationDbContext> _contextFactory;
     public FilesController(IDbContextFactory<ApplicationDbContext> dbFactory)
     {
-        _context = dbFactory;
+        _contextFactory = dbFactory;
     }
 
     [HttpGet("{id}")]
@@ -22,7 +22,7 @@ public class FilesController : ControllerBase
     {
         // The context is disposed in finally on every return path. The file stream is not tied to
         // it, so the stream outlives the context.
-        var context = await _context.CreateDbContextAsync();
+        var context = await _contextFactory.CreateDbContextAsync();
 
         try
         {
@@ -59,7 +59,7 @@ public class FilesController : ControllerBase
     [HttpGet("{id}/small")]
     public async Task<IActionResult> GetSmallThumbnail(int id)
     {
-        var context = await _context.CreateDbContextAsync();
+        var context = await _contextFactory.CreateDbContextAsync();
         try
         {
             var fileRecord = await context.ArtifactFilePaths.FindAsync(id);
@@ -96,7 +96,7 @@ public class FilesController : ControllerBase
     [HttpGet("{id}/large")]
     public async Task<IActionResult> GetLargeThumbnail(int id)
     {
-        var context = await _context.CreateDbContextAsync();
+        var context = await _contextFactory.CreateDbContextAsync();
         try
         {
             var fileRecord = await context.ArtifactFilePaths.FindAsync(id);

@@ -34,7 +34,7 @@ public class ChipContainer<T> : ComponentBase
             if (DeleteEnabled)
             {
                 builder.OpenComponent<MudChip<T>>(2);
-                builder.AddComponentParameter(3, "Color", (Color?)Color.Primary);
+                builder.AddComponentParameter(3, "Color", Color.Primary);
                 // Capturing item per iteration makes each chip's close remove its own value.
                 builder.AddComponentParameter(4, "OnClose", EventCallback.Factory.Create<MudChip<T>>(this, () => RemoveItem(item)));
                 builder.AddAttribute(5, "ChildContent", (RenderFragment)(content => content.AddContent(6, DisplayFunc(item))));
@@ -43,7 +43,7 @@ public class ChipContainer<T> : ComponentBase
             else
             {
                 builder.OpenComponent<MudChip<T>>(7);
-                builder.AddComponentParameter(8, "Color", (Color?)Color.Primary);
+                builder.AddComponentParameter(8, "Color", Color.Primary);
                 builder.AddAttribute(9, "ChildContent", (RenderFragment)(content => content.AddContent(10, DisplayFunc(item))));
                 builder.CloseComponent();
             }

@@ -17,7 +17,7 @@ public partial class UploadDropBox
     /// Maps each browser file to the path it was stored at. A key here means the file is stored:
     /// the markup colours its chip and shows the "must be uploaded" notice from this map.
     /// </summary>
-    private readonly Dictionary<IBrowserFile, string> _fileToDiskFileName = [];
+    private readonly Dictionary<IBrowserFile, string> _fileToDiskPath = [];
 
     public bool UploadsComplete { get; set; } = true;
 
@@ -66,7 +66,7 @@ public partial class UploadDropBox
 
         // Deletes each file from disk and then its record. A failure is logged and reported, and
         // the loop moves on to the next file.
-        foreach (KeyValuePair<IBrowserFile, string> pair in _fileToDiskFileName)
+        foreach (KeyValuePair<IBrowserFile, string> pair in _fileToDiskPath)
         {
             try
             {
@@ -108,7 +108,7 @@ public partial class UploadDropBox
 
         // The map is cleared only after the loop above has finished with it, because changing it
         // during enumeration would throw.
-        _fileToDiskFileName.Clear();
+        _fileToDiskPath.Clear();
         
         Files.Clear();
         // The reference is null until first render, so fall back to a completed task.
@@ -126,8 +126,7 @@ public partial class UploadDropBox
         ClearDragClass();
 
         // Throws if more files are chosen than MaxFileCount allows.
-        IReadOnlyList<IBrowserFile> files = e.GetMultipleFiles(_options.Value.MaxFileCount);
-        Files.AddRange(files);
+        Files.AddRange(e.GetMultipleFiles(_options.Value.MaxFileCount));
         UploadsComplete = false;
 
         await InvokeAsync(StateHasChanged);
@@ -148,7 +147,7 @@ public partial class UploadDropBox
         {
             // Skips files stored by an earlier Upload, so pressing Upload again only stores the
             // pending ones.
-            if (_fileToDiskFileName.ContainsKey(file))
+            if (_fileToDiskPath.ContainsKey(file))
             {
                 continue;
             }
@@ -166,7 +165,7 @@ public partial class UploadDropBox
                 await using FileStream outFileStream = new(destinationPath, FileMode.Create);
                 await browserUploadStream.CopyToAsync(outFileStream);
 
-                _fileToDiskFileName.Add(file, destinationPath);
+                _fileToDiskPath.Add(file, destinationPath);
                 
                 FilePathListing fileListing = new()
                 {
@@ -179,7 +178,7 @@ public partial class UploadDropBox
                 
                 Snackbar.Add($"Uploaded {file.Name}", Severity.Success);
                 // Complete only once every picked file is stored, so a failed one keeps it false.
-                UploadsComplete = Files.All(_fileToDiskFileName.ContainsKey);
+                UploadsComplete = Files.All(_fileToDiskPath.ContainsKey);
             }
             catch (Exception ex)
             {

@@ -47,7 +47,7 @@ public class CategoryValidationModel
     /// <summary>
     /// Copies the model's values onto the category.
     /// </summary>
-    public static void UpdateArchiveValidationModel(CategoryValidationModel model, ArchiveCategory category)
+    public static void UpdateArchiveCategory(CategoryValidationModel model, ArchiveCategory category)
     {
         category.Name = model.Name;
         category.FieldSeparator = model.FieldSeparator;

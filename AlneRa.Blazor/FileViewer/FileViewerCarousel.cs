@@ -78,9 +78,7 @@ public partial class FileViewerCarousel : ComponentBase
 		    return builder => { };
     	return builder =>
 		{
-			Type componentType = FileViewerFactory.GetViewerComponent(file.OriginalName);
-			
-			builder.OpenComponent(0, componentType);
+			builder.OpenComponent(0, FileViewerFactory.GetViewerComponent(file.OriginalName));
 
 			builder.AddAttribute(1, "File", file);
 			builder.AddAttribute(2, "OnHeightMeasured", EventCallback.Factory.Create<int>(this, OnChildHeightMeasured));

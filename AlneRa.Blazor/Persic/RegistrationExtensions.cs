@@ -17,8 +17,7 @@ public static class RegistrationExtensions {
         // read until a context is first built, so a missing key fails at that point rather than at
         // registration.
         services.AddDbContext<TDbContext>((sp, options) => {
-            String cs = sp.GetRequiredService<IConfiguration>().GetRequiredValue(configurationPath);
-            options.UsePostgres(cs, configure);
+            options.UsePostgres(sp.GetRequiredService<IConfiguration>().GetRequiredValue(configurationPath), configure);
         }, ServiceLifetime.Scoped);
         return services;
     }

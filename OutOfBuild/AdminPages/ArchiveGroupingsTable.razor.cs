@@ -52,12 +52,11 @@ namespace AlneRa.Blazor.AdminPages
 
             // Items and TotalItems both come from the in-memory rows, so the reported count always
             // matches the list handed over.
-            var data = new GridData<ArtifactGroupingRowElement>
+            return new GridData<ArtifactGroupingRowElement>
             {
                 Items = this.ArtifactGroupingRows,
                 TotalItems = this.ArtifactGroupingRows.Count
             };
-            return data;
         }
 
         public async Task<List<ArtifactGrouping>> SelectedItems()

@@ -97,7 +97,7 @@ namespace AlneRa.Blazor.ArchiveDisplay
             var requiredTagIds = SliderEntry.FilterTags.Select(t => t.Id).ToList();
             var requiredTagCount = requiredTagIds.Count;
 
-            var groupingsQuery = context.ArtifactGroupings
+            ArtifactGroupings = await context.ArtifactGroupings
                 .Include(g => g.ChildArtifactEntries)
                     .ThenInclude(e => e.Tags)
                 .Include(g => g.ChildArtifactEntries)
@@ -106,9 +106,8 @@ namespace AlneRa.Blazor.ArchiveDisplay
                     grouping.ChildArtifactEntries.Any(entry =>
                         entry.Tags.Count(tag => requiredTagIds.Contains(tag.Id)) == requiredTagCount
                     )
-                ).AsSplitQuery();
-
-            ArtifactGroupings = await groupingsQuery.ToListAsync();
+                ).AsSplitQuery()
+                .ToListAsync();
 
 
             StateHasChanged();

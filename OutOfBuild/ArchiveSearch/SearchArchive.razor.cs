@@ -23,10 +23,10 @@ namespace AlneRa.Blazor.ArchiveSearch
             if (searchTerms.EndsWith("/")) {
                 int page = 1;
                 // The slash before the page number; the trailing slash is left out of the look-up.
-                var lastSlashBeforeTerms = searchTerms[..^1].LastIndexOf('/');
-                if (lastSlashBeforeTerms+1 < searchTerms.Length) {
+                var slashBeforePage = searchTerms[..^1].LastIndexOf('/');
+                if (slashBeforePage+1 < searchTerms.Length) {
                     // Takes the text between that slash and the trailing one: "cats/3/" gives "3".
-                    var pageText = searchTerms[(lastSlashBeforeTerms + 1)..^1];
+                    var pageText = searchTerms[(slashBeforePage + 1)..^1];
 
                     // TryParse sets page to 0 on failure, so it is put back to 1.
                     if (!int.TryParse(pageText, out page))
@@ -34,8 +34,8 @@ namespace AlneRa.Blazor.ArchiveSearch
                 }
                 // No slash before the page number, or one at index 0, leaves no terms, so the terms
                 // become empty.
-                if (lastSlashBeforeTerms > 0) {
-                    searchTerms = searchTerms[..lastSlashBeforeTerms];
+                if (slashBeforePage > 0) {
+                    searchTerms = searchTerms[..slashBeforePage];
                 } else {
                     searchTerms = "";
                 }

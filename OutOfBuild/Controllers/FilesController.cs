@@ -18,14 +18,14 @@ public class FilesController : ControllerBase
     {
         // The path is relative, so it resolves against the process working directory. When several
         // files share the id with different extensions, the first match is served.
-        var fileMetadata = Directory.GetFiles("FileStore/Originals", $"{id}.*").FirstOrDefault();
-        if (fileMetadata is not null)
+        var filePath = Directory.GetFiles("FileStore/Originals", $"{id}.*").FirstOrDefault();
+        if (filePath is not null)
         {
-            var fileStream = System.IO.File.OpenRead(fileMetadata);
+            var fileStream = System.IO.File.OpenRead(filePath);
             // Builds the content type as "category/type" from the extension; for example, category
             // "image" and type "png" give "image/png".
             var mimetype =
-                $"{FileMetadataService.GetCategoryFromExtension(Path.GetExtension(fileMetadata))}/{FileMetadataService.GetTypeFromExtension(Path.GetExtension(fileMetadata))}";
+                $"{FileMetadataService.GetCategoryFromExtension(Path.GetExtension(filePath))}/{FileMetadataService.GetTypeFromExtension(Path.GetExtension(filePath))}";
 
             // Range processing lets clients request byte ranges, so large files can be streamed or
             // resumed.
@@ -38,12 +38,12 @@ public class FilesController : ControllerBase
     [HttpGet("{id}/small")]
     public async Task<IActionResult> GetSmallThumbnail(int id)
     {
-        var fileMetadata = Directory.GetFiles("FileStore/Small_Thumb", $"{id}.*").FirstOrDefault();
-        if (fileMetadata is not null)
+        var filePath = Directory.GetFiles("FileStore/Small_Thumb", $"{id}.*").FirstOrDefault();
+        if (filePath is not null)
         {
-            var fileStream = System.IO.File.OpenRead(fileMetadata);
+            var fileStream = System.IO.File.OpenRead(filePath);
             var mimetype =
-                $"{FileMetadataService.GetCategoryFromExtension(Path.GetExtension(fileMetadata))}/{FileMetadataService.GetTypeFromExtension(Path.GetExtension(fileMetadata))}";
+                $"{FileMetadataService.GetCategoryFromExtension(Path.GetExtension(filePath))}/{FileMetadataService.GetTypeFromExtension(Path.GetExtension(filePath))}";
 
             return File(fileStream, mimetype, enableRangeProcessing: true);
         }
@@ -54,12 +54,12 @@ public class FilesController : ControllerBase
     [HttpGet("{id}/large")]
     public async Task<IActionResult> GetLargeThumbnail(int id)
     {
-        var fileMetadata = Directory.GetFiles("FileStore/Large_Thumb", $"{id}.*").FirstOrDefault();
-        if (fileMetadata is not null)
+        var filePath = Directory.GetFiles("FileStore/Large_Thumb", $"{id}.*").FirstOrDefault();
+        if (filePath is not null)
         {
-            var fileStream = System.IO.File.OpenRead(fileMetadata);
+            var fileStream = System.IO.File.OpenRead(filePath);
             var mimetype =
-                $"{FileMetadataService.GetCategoryFromExtension(Path.GetExtension(fileMetadata))}/{FileMetadataService.GetTypeFromExtension(Path.GetExtension(fileMetadata))}";
+                $"{FileMetadataService.GetCategoryFromExtension(Path.GetExtension(filePath))}/{FileMetadataService.GetTypeFromExtension(Path.GetExtension(filePath))}";
 
             return File(fileStream, mimetype, enableRangeProcessing: true);
         }

@@ -497,13 +497,13 @@ public class ArchiveEntryCreatorCard : ComponentBase
         return ModelChanged.InvokeAsync(Model);
     }
 
-    private Task OnAssociatedArtifactChanged(ArtifactEntry grouping)
+    private Task OnAssociatedArtifactChanged(ArtifactEntry artifact)
     {
         // A null selection, such as when the box is cleared, leaves the last chosen artifact in
         // place, so pressing Enter afterwards still adds it.
-        if (grouping != null)
+        if (artifact != null)
         {
-            _associatedArtifactValue = grouping;
+            _associatedArtifactValue = artifact;
             return ModelChanged.InvokeAsync(Model);
         }
         else

@@ -29,16 +29,16 @@ namespace AlneRa.Blazor.AdminPages.Shared
                 return [];
 
             using var connection = _contextFactory.CreateDbContext();
-            var locations =
+            // ToList runs the query before the context is disposed at method exit; returning the
+            // deferred query would enumerate it on a disposed context.
+            return
                 connection
                     .ArtifactDefects
                     .Select(x => x.Name)
                     .Where(p => p.ToLower()
                     .Contains(value.ToLower()))
-                    .Take(10);
-            // ToList runs the query before the context is disposed at method exit; returning the
-            // deferred query would enumerate it on a disposed context.
-            return locations.ToList();
+                    .Take(10)
+                    .ToList();
         }
 
         public async Task<IEnumerable<string>> SearchStorageLocation(string value, CancellationToken cancellationToken)
@@ -47,14 +47,14 @@ namespace AlneRa.Blazor.AdminPages.Shared
                 return [];
 
             using var connection = _contextFactory.CreateDbContext();
-            var locations =
+            return
                 connection
                     .ArtifactStorageLocations
                     .Select(x => x.Location)
                     .Where(p => p.ToLower()
                     .Contains(value.ToLower()))
-                    .Take(10);
-            return locations.ToList();
+                    .Take(10)
+                    .ToList();
         }
 
         public async Task<IEnumerable<string>> SearchTags(string value, CancellationToken cancellationToken)
@@ -63,14 +63,14 @@ namespace AlneRa.Blazor.AdminPages.Shared
                 return [];
 
             using var connection = _contextFactory.CreateDbContext();
-            var locations =
+            return
                 connection
                     .ArtifactEntryTags
                     .Select(x => x.Name)
                     .Where(p => p.ToLower()
                     .Contains(value.ToLower()))
-                    .Take(10);
-            return locations.ToList();
+                    .Take(10)
+                    .ToList();
         }
 
         public async Task<IEnumerable<string>> SearchItemTypes(string value, CancellationToken cancellationToken)
@@ -79,14 +79,14 @@ namespace AlneRa.Blazor.AdminPages.Shared
                 return [];
 
             using var connection = _contextFactory.CreateDbContext();
-            var locations =
+            return
                 connection
                     .ArtifactTypes
                     .Select(x => x.Name)
                     .Where(p => p.ToLower()
                     .Contains(value.ToLower()))
-                    .Take(10);
-            return locations.ToList();
+                    .Take(10)
+                    .ToList();
         }
 
         public async Task<IEnumerable<string>> SearchListedNames(string value, CancellationToken cancellationToken)
@@ -96,14 +96,14 @@ namespace AlneRa.Blazor.AdminPages.Shared
 
             using var connection = _contextFactory.CreateDbContext();
             // Each name is stored once and shared by the entries that list it.
-            var locations =
+            return
                 connection
                     .ListedNames
                     .Select(x => x.Name)
                     .Where(p => p.ToLower()
                     .Contains(value.ToLower()))
-                    .Take(10);
-            return locations.ToList();
+                    .Take(10)
+                    .ToList();
         }
 
         public async Task<IEnumerable<ArtifactEntry>> SearchRelatedArtifacts(string value, CancellationToken cancellationToken)
@@ -113,13 +113,13 @@ namespace AlneRa.Blazor.AdminPages.Shared
 
             using var connection = _contextFactory.CreateDbContext();
             // Entries are found by the identifier that the related artifacts' chips show.
-            var artifacts =
+            return
                 connection
                     .ArtifactEntries
                     .Where(p => p.ArtifactIdentifier.ToLower()
                     .Contains(value.ToLower()))
-                    .Take(10);
-            return artifacts.ToList();
+                    .Take(10)
+                    .ToList();
         }
 
         /// <summary>
@@ -207,8 +207,7 @@ namespace AlneRa.Blazor.AdminPages.Shared
 
                 // The uploads are stored listings already; the entry takes them over.
                 var fileIds = item.Files.Select(f => f.Id).ToList();
-                var files = await connection.ArtifactFilePaths.Where(f => fileIds.Contains(f.Id)).ToListAsync();
-                SetItems(entry.Files, files);
+                SetItems(entry.Files, await connection.ArtifactFilePaths.Where(f => fileIds.Contains(f.Id)).ToListAsync());
 
                 var relatedIds = item.RelatedArtifacts.Select(a => a.Id).ToList();
                 SetItems(entry.RelatedArtifacts, await connection.ArtifactEntries.Where(a => relatedIds.Contains(a.Id)).ToListAsync());

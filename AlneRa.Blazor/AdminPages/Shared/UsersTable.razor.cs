@@ -344,13 +344,13 @@ public partial class UsersTable : ComponentBase
     /// <summary>
     /// Programmatically set the list of selected items.
     /// </summary>
-    /// <param name="postsToSelect"> A list of users to set as selected elements</param>
-    public async Task SetSelectedItemsAsync(IEnumerable<ApplicationUser> postsToSelect)
+    /// <param name="usersToSelect"> A list of users to set as selected elements</param>
+    public async Task SetSelectedItemsAsync(IEnumerable<ApplicationUser> usersToSelect)
     {
         await using var context = await ContextFactory!.CreateDbContextAsync();
         // The projection is lazy. Role lookups run while the HashSet is being filled, and the
         // context has to stay open until then.
-        var rowElementsToSelect = postsToSelect.Select(user =>
+        var rowElementsToSelect = usersToSelect.Select(user =>
             {
                 return new UserDto
                 {

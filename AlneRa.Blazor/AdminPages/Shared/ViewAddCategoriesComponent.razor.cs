@@ -117,7 +117,7 @@ public class ViewAddCategoriesComponent : ComponentBase
             
             // Copies the edited values back onto the same entity instance the list handed over, so
             // the list item changes even before the refresh.
-            CategoryValidationModel.UpdateArchiveValidationModel(model, category);
+            CategoryValidationModel.UpdateArchiveCategory(model, category);
             
             // A fresh short-lived context per save; the entity came from another context, so
             // Update attaches it and marks every property modified.

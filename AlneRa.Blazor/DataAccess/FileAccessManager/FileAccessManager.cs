@@ -143,9 +143,7 @@ public class FileAccessManager : IFileAccessManager
     public async Task<FilePathListing?> GetFile(int id)
     {
         await using var context = await _contextFactory.CreateDbContextAsync();
-        var existingListing = await context.ArtifactFilePaths.FirstOrDefaultAsync(a => a.Id == id);
-
-        return existingListing;
+        return await context.ArtifactFilePaths.FirstOrDefaultAsync(a => a.Id == id);
 
     }
 

@@ -75,8 +75,7 @@ public class ImageThumbnailer : IImageThumbnailer
     {
         // The check ignores case, so ".JPG" matches. Only the extension is checked, not the file's
         // contents.
-        var ext = Path.GetExtension(filePath).ToLowerInvariant();
-        return SupportedExtensions.Contains(ext);
+        return SupportedExtensions.Contains(Path.GetExtension(filePath).ToLowerInvariant());
     }
 
     private async Task CreateThumbnailAsync(Image image, string outputPath, int maxSize)

@@ -50,12 +50,12 @@ namespace AlneRa.Blazor.AdminPages.Shared
             return DataGrid?.SelectedItems.Select(UserDto.ToApplicationUser).ToList();
         }
 
-        public async Task SetSelectedItemsAsync(IEnumerable<ApplicationUser> postsToSelect)
+        public async Task SetSelectedItemsAsync(IEnumerable<ApplicationUser> usersToSelect)
         {
             // Clears first so the selection becomes exactly the given items rather than adding to
             // the current ones.
             ClearSelected();
-            DataGrid?.SelectedItems.UnionWith(postsToSelect.Select(user => new UserDto { Id = user.Id, Username = user.UserName }));
+            DataGrid?.SelectedItems.UnionWith(usersToSelect.Select(user => new UserDto { Id = user.Id, Username = user.UserName }));
         }
         public void ClearSelected()
         {

@@ -34,7 +34,7 @@ namespace AlneRa.Blazor.Components.CustomComponents
 				// Every chip reuses the same sequence numbers, so diffing pairs chips by their
 				// position in Items.
 				builder.OpenComponent<MudChip<T>>(2);
-				builder.AddComponentParameter(3, "Color", (Color?)Color.Primary);
+				builder.AddComponentParameter(3, "Color", Color.Primary);
 				// Captures this iteration's item, so closing a chip removes that item.
 				builder.AddComponentParameter(4, "OnClose", EventCallback.Factory.Create<MudChip<T>>(this, () => RemoveItem(item)));
 				builder.AddAttribute(5, "ChildContent", (RenderFragment)(chip => chip.AddContent(6, DisplayFunc(item))));

@@ -43,7 +43,7 @@ public class UploadDropBox : ComponentBase
     /// has finished. A file in Files without an entry here is still pending, which drives the chip
     /// colour, the "*Files must be uploaded" notice and the skip in Upload.
     /// </summary>
-    private readonly Dictionary<IBrowserFile, string> _fileToDiskFileName = [];
+    private readonly Dictionary<IBrowserFile, string> _fileToDiskPath = [];
     
     /// <summary>
     /// If there are unsubmitted file uploads, then this should be false
@@ -119,9 +119,9 @@ public class UploadDropBox : ComponentBase
                     foreach (var file in Files)
                     {
                         // Green once the file is on disk, amber while it is still pending.
-                        Color chipColor = _fileToDiskFileName.ContainsKey(file) ? Color.Success : Color.Warning;
+                        Color chipColor = _fileToDiskPath.ContainsKey(file) ? Color.Success : Color.Warning;
                         chipBuilder.OpenComponent<MudChip<string>>(34);
-                        chipBuilder.AddComponentParameter(35, "Color", (Color?)chipColor);
+                        chipBuilder.AddComponentParameter(35, "Color", chipColor);
                         chipBuilder.AddComponentParameter(36, "Text", file.Name);
                         chipBuilder.AddComponentParameter(37, "tabindex", "-1");
                         chipBuilder.CloseComponent();
@@ -130,7 +130,7 @@ public class UploadDropBox : ComponentBase
                     foreach (var listing in ExistingFiles)
                     {
                         chipBuilder.OpenComponent<MudChip<string>>(38);
-                        chipBuilder.AddComponentParameter(39, "Color", (Color?)Color.Success);
+                        chipBuilder.AddComponentParameter(39, "Color", Color.Success);
                         chipBuilder.AddComponentParameter(40, "Text", listing.OriginalName);
                         chipBuilder.AddComponentParameter(41, "tabindex", "-1");
                         chipBuilder.CloseComponent();
@@ -182,7 +182,7 @@ public class UploadDropBox : ComponentBase
 
             // Shown whenever any selected file has no disk copy, including files whose upload
             // failed.
-            if (Files.Count != _fileToDiskFileName.Count)
+            if (Files.Count != _fileToDiskPath.Count)
             {
                 stackBuilder.OpenComponent<MudText>(68);
                 stackBuilder.AddComponentParameter(69, "Color", Color.Error);
@@ -211,7 +211,7 @@ public class UploadDropBox : ComponentBase
     {
         // Each file is handled on its own; a failure is logged and shown, and the loop moves on.
         // If the disk delete throws, the database listing for that file is left in place.
-        foreach (var pair in _fileToDiskFileName)
+        foreach (var pair in _fileToDiskPath)
         {
             try
             {
@@ -252,7 +252,7 @@ public class UploadDropBox : ComponentBase
         }
 
         // Local state is reset even if some deletions above failed.
-        _fileToDiskFileName.Clear();
+        _fileToDiskPath.Clear();
         Files.Clear();
         await (_fileUpload?.ClearAsync() ?? Task.CompletedTask);
         ClearDragClass();
@@ -273,8 +273,7 @@ public class UploadDropBox : ComponentBase
     {
         ClearDragClass();
         // GetMultipleFiles throws if the pick holds more files than MaxFileCount.
-        var multipleFiles = e.GetMultipleFiles(_options.Value.MaxFileCount);
-        Files.AddRange(multipleFiles);
+        Files.AddRange(e.GetMultipleFiles(_options.Value.MaxFileCount));
         // Any new pick marks the set incomplete, even if earlier files were already uploaded.
         UploadsComplete = false;
         StateHasChanged();
@@ -298,7 +297,7 @@ public class UploadDropBox : ComponentBase
         {
             // Keyed by the IBrowserFile instance, so repeated clicks write only pending files.
             // Picking the same file twice gives two entries and two copies.
-            if (_fileToDiskFileName.ContainsKey(file)) // We have already uploaded this file.
+            if (_fileToDiskPath.ContainsKey(file)) // We have already uploaded this file.
             {
                 continue;
             }
@@ -319,7 +318,7 @@ public class UploadDropBox : ComponentBase
                 await browserUploadStream.CopyToAsync(outFileStream); // Copy the file to the disk
                 // Recorded before the database step, so if that step throws, the file still counts
                 // as uploaded and its listing is already in fileListings.
-                _fileToDiskFileName.Add(file, destinationPath);
+                _fileToDiskPath.Add(file, destinationPath);
                 
                 var fileListing = new FilePathListing()
                 {
@@ -331,7 +330,7 @@ public class UploadDropBox : ComponentBase
                 
                 Snackbar.Add($"Uploaded {file.Name}", Severity.Success);
                 // Complete only once every picked file is stored, so a failed one keeps it false.
-                UploadsComplete = Files.All(_fileToDiskFileName.ContainsKey);
+                UploadsComplete = Files.All(_fileToDiskPath.ContainsKey);
             }
             catch (Exception ex)
             {

@@ -137,11 +137,11 @@ public partial class ArchiveEntryCreatorCard : ComponentBase
 
     private ArtifactEntry _associatedArtifactValue = null!;
 
-    private Task OnAssociatedArtifactChanged(ArtifactEntry grouping)
+    private Task OnAssociatedArtifactChanged(ArtifactEntry artifact)
     {
-        if (grouping != null)
+        if (artifact != null)
         {
-            _associatedArtifactValue = grouping;
+            _associatedArtifactValue = artifact;
             return ModelChanged.InvokeAsync(Model);
         }
 
