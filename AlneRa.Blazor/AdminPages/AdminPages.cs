@@ -135,7 +135,7 @@ namespace AlneRa.Blazor.AdminPages
                 builder.AddAttribute(42, "ChildContent", (RenderFragment)(paper =>
                 {
                     paper.OpenComponent<MudButton>(43);
-                    paper.AddComponentParameter(44, "StartIcon", "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM19 4h-3.5l-1-1h-5l-1 1H5v2h14V4z\"/>");
+                    paper.AddComponentParameter(44, "StartIcon", Icons.Material.Filled.Delete);
                     paper.AddComponentParameter(45, "Color", Color.Error);
                     // The lambda captures this iteration's entry, so each Delete button targets
                     // its own slider.
@@ -207,11 +207,10 @@ namespace AlneRa.Blazor.AdminPages
             // Each operation uses its own short-lived context from the factory, because this
             // component can outlive any single unit of work.
             using var context = await ContextFactory.CreateDbContextAsync();
-            var slidersQueryable = context.SearchPageSliderEntries
-            .Include(se => se.FilterTags);
-
             // Include is needed, or FilterTags stays empty and the tag chips render blank.
-            SliderEntries = await slidersQueryable.ToListAsync();
+            SliderEntries = await context.SearchPageSliderEntries
+            .Include(se => se.FilterTags)
+            .ToListAsync();
         }
 
         /// <summary>

@@ -89,7 +89,7 @@ public class ArchiveGroupingsTable : ComponentBase
         builder.AddComponentParameter(10, "ServerData", new Func<GridState<ArtifactGroupingRowElement>, Task<GridData<ArtifactGroupingRowElement>>>(ServerReload));
         // The grid and the selection sets share this comparer. A row checks as selected when its
         // Id is in _selectedGroupings, whatever object holds it.
-        builder.AddComponentParameter(11, "Comparer", (IEqualityComparer<ArtifactGroupingRowElement>)_comparer);
+        builder.AddComponentParameter(11, "Comparer", _comparer);
         builder.AddComponentParameter(12, "SelectedItems", _selectedGroupings);
         // Keeps the field in step with the grid, so the next render passes the current selection
         // back down as SelectedItems.
@@ -115,25 +115,25 @@ public class ArchiveGroupingsTable : ComponentBase
             columns.OpenComponent<PropertyColumn<ArtifactGroupingRowElement, string>>(25);
             columns.AddComponentParameter(26, "Title", "Id");
             columns.AddComponentParameter(27, "Property", (System.Linq.Expressions.Expression<Func<ArtifactGroupingRowElement, string>>)(x => x.ArtifactGroupingIdentifier));
-            columns.AddComponentParameter(28, "Sortable", (bool?)false);
+            columns.AddComponentParameter(28, "Sortable", false);
             columns.CloseComponent();
 
             columns.OpenComponent<PropertyColumn<ArtifactGroupingRowElement, string>>(29);
             columns.AddComponentParameter(30, "Title", "Category");
             columns.AddComponentParameter(31, "Property", (System.Linq.Expressions.Expression<Func<ArtifactGroupingRowElement, string>>)(x => x.CategoryName));
-            columns.AddComponentParameter(32, "Sortable", (bool?)false);
+            columns.AddComponentParameter(32, "Sortable", false);
             columns.CloseComponent();
 
             columns.OpenComponent<PropertyColumn<ArtifactGroupingRowElement, string>>(33);
             columns.AddComponentParameter(34, "Title", "Title");
             columns.AddComponentParameter(35, "Property", (System.Linq.Expressions.Expression<Func<ArtifactGroupingRowElement, string>>)(x => x.Title));
-            columns.AddComponentParameter(36, "Sortable", (bool?)false);
+            columns.AddComponentParameter(36, "Sortable", false);
             columns.CloseComponent();
 
             columns.OpenComponent<PropertyColumn<ArtifactGroupingRowElement, bool>>(37);
             columns.AddComponentParameter(38, "Title", "Publically Visible");
             columns.AddComponentParameter(39, "Property", (System.Linq.Expressions.Expression<Func<ArtifactGroupingRowElement, bool>>)(x => x.IsPublicallyVisible));
-            columns.AddComponentParameter(40, "Sortable", (bool?)false);
+            columns.AddComponentParameter(40, "Sortable", false);
             columns.CloseComponent();
 
             columns.OpenComponent<TemplateColumn<ArtifactGroupingRowElement>>(41);
@@ -167,8 +167,7 @@ public class ArchiveGroupingsTable : ComponentBase
     {
         // Fills ArtifactGroupingRows with the first 25 groupings. The grid itself is fed by
         // ServerReload, not by this list.
-        List<ArtifactGrouping> groupings = await GroupingProvider.GetGroupingsPaged(startPage: 1, pageSize: 25);
-        SetGroupingRows(groupings);
+        SetGroupingRows(await GroupingProvider.GetGroupingsPaged(startPage: 1, pageSize: 25));
 
 
         await base.OnInitializedAsync();
@@ -263,8 +262,7 @@ public class ArchiveGroupingsTable : ComponentBase
         // A null or cancelled result leaves the data and the grid untouched.
         if (result != null && !result.Canceled)
         {
-            ArtifactGroupingValidationModel validationModel = (ArtifactGroupingValidationModel)result.Data;
-            await Helpers.OnGroupingPublished(validationModel);
+            await Helpers.OnGroupingPublished((ArtifactGroupingValidationModel)result.Data);
 
 
             await DataGrid!.ReloadServerData();

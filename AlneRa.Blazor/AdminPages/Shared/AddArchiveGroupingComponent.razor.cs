@@ -18,7 +18,7 @@ namespace AlneRa.Blazor.AdminPages.Shared
         /// <summary>
         /// The icon shown on the add category button.
         /// </summary>
-        private const string AddIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>";
+        private const string AddIcon = Icons.Material.Filled.Add;
 
         /// <summary>
         /// The logger for the add artifact grouping component.
@@ -57,7 +57,7 @@ namespace AlneRa.Blazor.AdminPages.Shared
         private UploadDropBox _uploadComponent = null;
 
         /// <summary>
-        /// Provides functionality for the identifer text box to be part of the view.
+        /// Provides functionality for the identifier text box to be part of the view.
         /// </summary>
         private IdentifierTextBox _identifierTextBox = null;
 
@@ -526,17 +526,17 @@ namespace AlneRa.Blazor.AdminPages.Shared
         /// <summary>
         /// Handles when files are uploaded to the dropbox.
         /// </summary>
-        /// <param name="args">A collection of files paths.</param>
+        /// <param name="filePathListings">A collection of files paths.</param>
         /// <returns>An awaitable task.</returns>
-        private async Task OnFilesUploaded(List<FilePathListing> args)
+        private async Task OnFilesUploaded(List<FilePathListing> filePathListings)
         {
             // Holds only the latest batch, while entries are appended. Uploading two files and
             // then three leaves three listings here and five entries.
-            _filePathListings = args;
+            _filePathListings = filePathListings;
 
             var newEntries = new List<ArtifactEntryValidationModel>();
 
-            foreach(var file in args)
+            foreach(var file in filePathListings)
             {
                 newEntries.Add(new ArtifactEntryValidationModel()
                 {

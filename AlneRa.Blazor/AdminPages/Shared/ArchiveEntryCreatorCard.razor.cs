@@ -13,9 +13,9 @@ namespace AlneRa.Blazor.AdminPages.Shared;
 public class ArchiveEntryCreatorCard : ComponentBase
 {
     /// <summary>
-    /// This is raw SVG path markup passed as the button's start icon.
+    /// MudBlazor's delete icon (SVG path markup), passed as the button's start icon.
     /// </summary>
-    private const string DeleteIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M6 19c0 1.1.9 2 2 2h8c1.1 0 2-.9 2-2V7H6v12zM19 4h-3.5l-1-1h-5l-1 1H5v2h14V4z\"/>";
+    private const string DeleteIcon = Icons.Material.Filled.Delete;
 
     [Parameter]
     public AlneRa.DataAccess.FilePathListing MainFilePath { get; set; }
@@ -258,7 +258,7 @@ public class ArchiveEntryCreatorCard : ComponentBase
             {
                 input.OpenComponent<MudDatePicker>(211);
                 // Dates earlier than the year 1000 cannot be chosen in the picker.
-                input.AddComponentParameter(212, "MinDate", (DateTime?)new DateTime(1000, 1, 1));
+                input.AddComponentParameter(212, "MinDate", new DateTime(1000, 1, 1));
                 input.AddComponentParameter(213, "Date", _associatedDateInputValue);
                 input.AddComponentParameter(214, "DateChanged", EventCallback.Factory.Create<DateTime?>(this, value => _associatedDateInputValue = value));
                 input.CloseComponent();
@@ -273,7 +273,7 @@ public class ArchiveEntryCreatorCard : ComponentBase
             }));
             // The date add button uses this reference, so it can only work once the container has
             // rendered.
-            paper.AddComponentReferenceCapture(221, value => _assocaitedDatesChipContainer = (ChipContainer<DateTime>)value);
+            paper.AddComponentReferenceCapture(221, value => _associatedDatesChipContainer = (ChipContainer<DateTime>)value);
             paper.CloseComponent();
 
             AddSectionTitle(paper, 223, "Defects");
@@ -312,7 +312,7 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 input.AddComponentParameter(271, "OnInternalInputChanged", EventCallback.Factory.Create<ChangeEventArgs>(this, OnInputsChanged));
                 input.AddComponentParameter(272, "Value", _associatedArtifactValue);
                 input.AddComponentParameter(273, "ValueChanged", EventCallback.Factory.Create<ArtifactEntry>(this, OnAssociatedArtifactChanged));
-                input.AddComponentParameter(274, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _assocaitedArtifactsChipContainer, _associatedArtifactValue, () => _associatedArtifactValue = null)));
+                input.AddComponentParameter(274, "OnKeyDown", EventCallback.Factory.Create<KeyboardEventArgs>(this, ev => HandleChipContainerEnter(ev, _associatedArtifactsChipContainer, _associatedArtifactValue, () => _associatedArtifactValue = null)));
                 // CoerceValue is off here because typed text cannot become an ArtifactEntry; only
                 // a chosen search result sets the value.
                 input.AddComponentParameter(275, "CoerceValue", false);
@@ -323,7 +323,7 @@ public class ArchiveEntryCreatorCard : ComponentBase
                 input.AddComponentParameter(279, "ToStringFunc", new Func<ArtifactEntry, string>(artifact => artifact?.ArtifactIdentifier));
                 input.CloseComponent();
             }));
-            paper.AddComponentReferenceCapture(278, value => _assocaitedArtifactsChipContainer = (ChipContainer<ArtifactEntry>)value);
+            paper.AddComponentReferenceCapture(278, value => _associatedArtifactsChipContainer = (ChipContainer<ArtifactEntry>)value);
             paper.CloseComponent();
 
             AddSectionTitle(paper, 280, "Artifact Text Contents");
@@ -562,10 +562,10 @@ public class ArchiveEntryCreatorCard : ComponentBase
     }
 
     ChipContainer<string> _tagsChipContainer = null;
-    ChipContainer<DateTime> _assocaitedDatesChipContainer = null;
+    ChipContainer<DateTime> _associatedDatesChipContainer = null;
     ChipContainer<string> _listedNamesChipContainer = null;
     ChipContainer<string> _defectsChipContainer = null;
-    ChipContainer<ArtifactEntry> _assocaitedArtifactsChipContainer = null;
+    ChipContainer<ArtifactEntry> _associatedArtifactsChipContainer = null;
     MudAutocomplete<string> _tagsBox = null;
     MudAutocomplete<string> _listedNamesBox = null;
     MudAutocomplete<string> _defectsBox = null;
@@ -576,10 +576,9 @@ public class ArchiveEntryCreatorCard : ComponentBase
         {
             // The picker returns a date with unspecified kind; it is marked as UTC without
             // shifting the clock value, so 5 March at midnight stays 5 March at midnight.
-            var unspecifiedDate = _associatedDateInputValue.Value;
-            var utcDate = DateTime.SpecifyKind(unspecifiedDate, DateTimeKind.Utc);
+            var utcDate = DateTime.SpecifyKind(_associatedDateInputValue.Value, DateTimeKind.Utc);
 
-            await _assocaitedDatesChipContainer.AddItem(utcDate);
+            await _associatedDatesChipContainer.AddItem(utcDate);
 
             // Resetting the picker value after adding lets the same date be picked again and
             // avoids adding it twice on a second click.

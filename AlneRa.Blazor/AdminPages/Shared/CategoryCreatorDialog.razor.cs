@@ -73,7 +73,7 @@ namespace AlneRa.Blazor.AdminPages.Shared
             
             while (ValidationModel.FieldNames.Count < ValidationModel.NumFields)
             {
-                ValidationModel.FieldNames.Add((string)$"Field {ValidationModel.FieldNames.Count + 1}");
+                ValidationModel.FieldNames.Add($"Field {ValidationModel.FieldNames.Count + 1}");
             }
             while (ValidationModel.FieldNames.Count > ValidationModel.NumFields)
             {

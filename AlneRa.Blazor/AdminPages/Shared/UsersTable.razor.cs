@@ -69,10 +69,10 @@ public partial class UsersTable : ComponentBase
     {
         var options = new DialogOptions { CloseOnEscapeKey = true, BackdropClick = false };
         var dialog = await DialogService!.ShowAsync<UserManagementDialog>("Create a User", options);
-        var newUserDto = await dialog.Result;
-        if (newUserDto is not null && newUserDto.Canceled == false)
+        var dialogResult = await dialog.Result;
+        if (dialogResult is not null && dialogResult.Canceled == false)
         {
-            var userDto = (UserDto?)newUserDto.Data;
+            var userDto = (UserDto?)dialogResult.Data;
             if (userDto is null)
             {
                 Snackbar!.Add("The new user dialog did not return a user model.", Severity.Error);
@@ -154,12 +154,11 @@ public partial class UsersTable : ComponentBase
                      select role.Name!).ToList()
         }).ToListAsync();
 
-        var gridData = new GridData<UserDto>
+        return new GridData<UserDto>
         {
             TotalItems = count,
             Items = items
         };
-        return gridData;
     }
 
     private async Task OnEditClicked(UserDto row)
@@ -237,8 +236,8 @@ public partial class UsersTable : ComponentBase
             if (!string.IsNullOrWhiteSpace(newUserDto.Password))
             {
                 var resetToken = await UserManager!.GeneratePasswordResetTokenAsync(appUser);
-                var addResult = await UserManager!.ResetPasswordAsync(appUser, resetToken, newUserDto.Password);
-                if (!addResult.Succeeded)
+                var resetResult = await UserManager!.ResetPasswordAsync(appUser, resetToken, newUserDto.Password);
+                if (!resetResult.Succeeded)
                 {
                     Snackbar!.Add("Failed to set user's new password.", Severity.Error);
                     return;

@@ -141,8 +141,7 @@ public class ViewAddCategoriesComponent : ComponentBase
         {
             await using var context = await DbContextFactory.CreateDbContextAsync();
 
-            var model = (CategoryValidationModel)result.Data;
-            context.ArchiveCategories.Add(CategoryValidationModel.ToArchiveCategory(model));
+            context.ArchiveCategories.Add(CategoryValidationModel.ToArchiveCategory((CategoryValidationModel)result.Data));
             await context.SaveChangesAsync();
             StateHasChanged();
             await _categoriesListComponent.RefreshData();

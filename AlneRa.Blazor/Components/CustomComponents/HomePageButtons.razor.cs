@@ -12,12 +12,12 @@ namespace AlneRa.Blazor.Components.CustomComponents
     public class HomePageButtons : ComponentBase
     {
         /// <summary>
-        /// SVG path markup passed to MudButton's StartIcon. The constants are built once and shared
-        /// by every render.
+        /// MudBlazor's icons (SVG path markup) passed to MudButton's StartIcon. The constants are
+        /// built once and shared by every render.
         /// </summary>
-        private const string HomeIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 20v-6h4v6h5v-8h3L12 3 2 12h3v8z\"/>";
-        private const string StarIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 17.27 18.18 21l-1.64-7.03L22 9.24l-7.19-.61L12 2 9.19 8.63 2 9.24l5.46 4.73L5.82 21z\"/>";
-        private const string BookIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M18 2H6c-1.1 0-2 .9-2 2v16c0 1.1.9 2 2 2h12c1.1 0 2-.9 2-2V4c0-1.1-.9-2-2-2zM6 4h5v8l-2.5-1.5L6 12V4z\"/>";
+        private const string HomeIcon = Icons.Material.Filled.Home;
+        private const string StarIcon = Icons.Material.Filled.Star;
+        private const string BookIcon = Icons.Material.Filled.Book;
 
         /// <summary>
         /// Sequence numbers must stay fixed per call site and keep increasing through the method.

@@ -18,7 +18,7 @@ namespace AlneRa.Blazor.Components.Pages.Administration.ArchiveItems
     /// </summary>
     public class AddArchiveGroupingComponent : ComponentBase
     {
-        private const string AddIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M19 13h-6v6h-2v-6H5v-2h6V5h2v6h6v2z\"/>";
+        private const string AddIcon = Icons.Material.Filled.Add;
 
         /// <summary>
         /// When true, a successful publish swaps in a new empty model and clears the upload box
@@ -444,13 +444,13 @@ namespace AlneRa.Blazor.Components.Pages.Administration.ArchiveItems
         /// Each uploaded file becomes its own entry holding only that file. Entries from earlier
         /// uploads are kept, while _filePathListings holds only the latest batch.
         /// </summary>
-        private async Task OnFilesUploaded(List<FilePathListing> args)
+        private async Task OnFilesUploaded(List<FilePathListing> filePathListings)
         {
-            _filePathListings = args;
+            _filePathListings = filePathListings;
 
             List<ArtifactEntryValidationModel> newEntries = [];
 
-            foreach(var file in args)
+            foreach(var file in filePathListings)
             {
                 newEntries.Add(new ArtifactEntryValidationModel()
                 {

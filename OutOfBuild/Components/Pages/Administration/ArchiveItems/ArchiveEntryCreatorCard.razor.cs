@@ -162,13 +162,13 @@ public partial class ArchiveEntryCreatorCard : ComponentBase
 
     private ChipContainer<string> _tagsChipContainer = null!;
 
-    private ChipContainer<DateTime> _assocaitedDatesChipContainer = null!;
+    private ChipContainer<DateTime> _associatedDatesChipContainer = null!;
 
     private ChipContainer<string> _listedNamesChipContainer = null!;
 
     private ChipContainer<string> _defectsChipContainer = null!;
 
-    private ChipContainer<ArtifactEntry> _assocaitedArtifactsChipContainer = null!;
+    private ChipContainer<ArtifactEntry> _associatedArtifactsChipContainer = null!;
 
     public async Task HandleChipContainerEnter<Type>(KeyboardEventArgs args, ChipContainer<Type> container, Type value, Action resetInputAction)
     {
@@ -192,13 +192,12 @@ public partial class ArchiveEntryCreatorCard : ComponentBase
     {
         if (_associatedDateInputValue != null)
         {
-            DateTime unspecifiedDate = _associatedDateInputValue.Value;
             // SpecifyKind only relabels the picked date as UTC without shifting it, so a date
             // picked as midnight is stored as midnight UTC.
-            DateTime utcDate = DateTime.SpecifyKind(unspecifiedDate, DateTimeKind.Utc);
+            DateTime utcDate = DateTime.SpecifyKind(_associatedDateInputValue.Value, DateTimeKind.Utc);
 
 
-            await _assocaitedDatesChipContainer.AddItem(utcDate);
+            await _associatedDatesChipContainer.AddItem(utcDate);
             _associatedDateInputValue = null;
         }
     }
