@@ -9,8 +9,8 @@ namespace AlneRa.Blazor.ArtifactGroupingDisplay;
 /// </summary>
 public class FileDisplayBase : ComponentBase
 {
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.AddMarkupContent(0, "<h3>FileDisplayBase</h3>");
+        builder.AddMarkupContent(0, "<h3>FileDisplayBase</h3>");
     }
 }

@@ -51,7 +51,7 @@ namespace AlneRa.Blazor.ArchiveSearch
             await _artifactSearch.Search(searchTerms, this.SelectedFilterType, page);
         }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             AlneRa.DataAccess.DataContext.SetLogger((a,b,c) => { Console.WriteLine(a+" -"+b); });
 
@@ -61,52 +61,52 @@ namespace AlneRa.Blazor.ArchiveSearch
             if (searchTerms.EndsWith("/")) {
                 searchTerms = searchTerms[..Math.Max(searchTerms[..^1].LastIndexOf('/'), 0)];
             }
-            base.BuildRenderTree(__builder);
+            base.BuildRenderTree(builder);
 
-            __builder.OpenComponent<ArchiveSearchBar>(15);
+            builder.OpenComponent<ArchiveSearchBar>(15);
 
-            __builder.AddComponentParameter(16, "SearchTerms", searchTerms);
+            builder.AddComponentParameter(16, "SearchTerms", searchTerms);
             
             // Changing the filter reruns the search from page 1 with the current terms; picking
             // the same filter does nothing.
-            __builder.AddComponentParameter(17, "SelectedFilterChanged", EventCallback.Factory.Create<ArchiveSearchFilterType>(this, async (value) => { 
+            builder.AddComponentParameter(17, "SelectedFilterChanged", EventCallback.Factory.Create<ArchiveSearchFilterType>(this, async (value) => { 
                 if (this.SelectedFilterType!=value) {
                     this.SelectedFilterType = value;
                     await Search(searchTerms);
                 }
             }));
             // Only terms that differ from those shown trigger a new search here.
-            __builder.AddComponentParameter(18, "SearchTermsChanged", EventCallback.Factory.Create<string>(this, async  (terms) => {
+            builder.AddComponentParameter(18, "SearchTermsChanged", EventCallback.Factory.Create<string>(this, async  (terms) => {
                 if (terms!=searchTerms) {
                     await Search(terms);
                 }
             }));
 
-            __builder.CloseComponent();
+            builder.CloseComponent();
 
             if (this._artifactSearch != null) {
-                __builder.AddMarkupContent(35, "<div class=\"box\">");
+                builder.AddMarkupContent(35, "<div class=\"box\">");
 
-                __builder.OpenComponent<SearchPageSlider>(40);
+                builder.OpenComponent<SearchPageSlider>(40);
                 // Passes the raw route value, page suffix included, so the slider can build its
                 // page links from it.
-                __builder.AddComponentParameter(41, "SliderEntry", new SearchPageSliderEntry(SearchTerms, this._artifactSearch.CurrentPage, this._artifactSearch.TotalPages));
-                __builder.CloseComponent();
+                builder.AddComponentParameter(41, "SliderEntry", new SearchPageSliderEntry(SearchTerms, this._artifactSearch.CurrentPage, this._artifactSearch.TotalPages));
+                builder.CloseComponent();
 
-                __builder.AddMarkupContent(50, "</div>");
+                builder.AddMarkupContent(50, "</div>");
 
                 // TotalResults is -1 before any search and 0 when nothing matched; both show "No
                 // results."
                 if (this._artifactSearch.TotalResults > 0) {
-                    __builder.AddMarkupContent(60, "<div class=\"results\">");
+                    builder.AddMarkupContent(60, "<div class=\"results\">");
                     foreach (var result in this._artifactSearch.SearchResults) {
-                        __builder.OpenComponent<AlneRa.Blazor.ArchiveSearch.ArtifactGroup>(125);
-                        __builder.AddComponentParameter(116, "ArtifactGroup", result);
-                        __builder.CloseComponent();
+                        builder.OpenComponent<AlneRa.Blazor.ArchiveSearch.ArtifactGroup>(125);
+                        builder.AddComponentParameter(116, "ArtifactGroup", result);
+                        builder.CloseComponent();
                     }
-                    __builder.AddMarkupContent(176, "</div>");
+                    builder.AddMarkupContent(176, "</div>");
                 } else {
-                    __builder.AddMarkupContent(28, "<div class=\"no-results\">No results.</div>");
+                    builder.AddMarkupContent(28, "<div class=\"no-results\">No results.</div>");
                 }
             }
         }

@@ -20,24 +20,24 @@ namespace AlneRa.Blazor.Components.Pages
         /// </summary>
         private string? _htmlContent;
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<PageTitle>(0);
-            __builder.AddAttribute(1, "ChildContent", (RenderFragment)((RenderTreeBuilder __builder2) =>
+            builder.OpenComponent<PageTitle>(0);
+            builder.AddAttribute(1, "ChildContent", (RenderFragment)((RenderTreeBuilder content) =>
             {
-                __builder2.AddContent(2, "About");
+                content.AddContent(2, "About");
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
             // The loading paragraph shows until the read finishes; an empty file renders nothing.
             if (_htmlContent is null)
             {
-                __builder.AddMarkupContent(3, "<p>Loading content...</p>");
+                builder.AddMarkupContent(3, "<p>Loading content...</p>");
             }
             else
             {
                 // MarkupString inserts the file contents as raw HTML without encoding.
-                __builder.AddContent(4, (MarkupString)_htmlContent);
+                builder.AddContent(4, (MarkupString)_htmlContent);
             }
         }
 

@@ -59,14 +59,14 @@ public class UploadDropBox : ComponentBase
     [Parameter]
     public EventCallback ClearClicked { get; set; }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // The file input is stretched over the drop box and made transparent, so clicks and drops
         // on the box land on the input itself.
-        __builder.AddMarkupContent(0, "<style>\r\n    .file-upload-input {\r\n        position: absolute;\r\n        width: 100%;\r\n        height: 100%;\r\n        overflow: hidden;\r\n        z-index: 10;\r\n        opacity: 0;\r\n    }\r\n</style>\r\n\r\n");
-        __builder.OpenComponent<MudStack>(1);
-        __builder.AddComponentParameter(2, "Style", "width: 100%");
-        __builder.AddAttribute(3, "ChildContent", (RenderFragment)(stackBuilder =>
+        builder.AddMarkupContent(0, "<style>\r\n    .file-upload-input {\r\n        position: absolute;\r\n        width: 100%;\r\n        height: 100%;\r\n        overflow: hidden;\r\n        z-index: 10;\r\n        opacity: 0;\r\n    }\r\n</style>\r\n\r\n");
+        builder.OpenComponent<MudStack>(1);
+        builder.AddComponentParameter(2, "Style", "width: 100%");
+        builder.AddAttribute(3, "ChildContent", (RenderFragment)(stackBuilder =>
         {
             stackBuilder.OpenComponent<MudFileUpload<IReadOnlyList<IBrowserFile>>>(4);
             stackBuilder.AddComponentParameter(5, "OnFilesChanged", EventCallback.Factory.Create<InputFileChangeEventArgs>(this, OnInputFileChanged));
@@ -194,7 +194,7 @@ public class UploadDropBox : ComponentBase
                 stackBuilder.CloseComponent();
             }
         }));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 
     protected override Task OnParametersSetAsync()

@@ -9,29 +9,29 @@ namespace AlneRa.Blazor.Components.Account.Shared;
 [Layout(typeof(MainLayout))]
 public class ManageLayout : LayoutComponentBase
 {
-    protected override void BuildRenderTree(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(global::Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
     {
-        __builder.AddMarkupContent(0, "<h1>Manage your account</h1>\n\n");
-        __builder.OpenElement(1, "div");
-        __builder.AddMarkupContent(2, "<h2>Change your account settings</h2>\n    <hr>\n    ");
-        __builder.OpenElement(3, "div");
-        __builder.AddAttribute(4, "class", "row");
-        __builder.OpenElement(5, "div");
-        __builder.AddAttribute(6, "class", "col-lg-3");
+        builder.AddMarkupContent(0, "<h1>Manage your account</h1>\n\n");
+        builder.OpenElement(1, "div");
+        builder.AddMarkupContent(2, "<h2>Change your account settings</h2>\n    <hr>\n    ");
+        builder.OpenElement(3, "div");
+        builder.AddAttribute(4, "class", "row");
+        builder.OpenElement(5, "div");
+        builder.AddAttribute(6, "class", "col-lg-3");
         // Account navigation fills the narrow left column.
-        __builder.OpenComponent<AlneRa.Blazor.Components.Account.Shared.ManageNavMenu>(7);
-        __builder.CloseComponent();
-        __builder.CloseElement();
-        __builder.AddMarkupContent(8, "\n        ");
-        __builder.OpenElement(9, "div");
-        __builder.AddAttribute(10, "class", "col-lg-9");
+        builder.OpenComponent<AlneRa.Blazor.Components.Account.Shared.ManageNavMenu>(7);
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.AddMarkupContent(8, "\n        ");
+        builder.OpenElement(9, "div");
+        builder.AddAttribute(10, "class", "col-lg-9");
 
         // Body is the page using this layout, rendered in the wide right column.
-        __builder.AddContent(11, Body);
-        __builder.CloseElement();
+        builder.AddContent(11, Body);
+        builder.CloseElement();
 
-        __builder.CloseElement();
+        builder.CloseElement();
 
-        __builder.CloseElement();
+        builder.CloseElement();
     }
 }

@@ -8,7 +8,7 @@ namespace AlneRa.Blazor.Components.Pages.UserLogging
     /// </summary>
     public class Component : ComponentBase
     {
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
         }
     }
