@@ -209,8 +209,8 @@ namespace AlneRa.Blazor.AdminPages
             using var context = await ContextFactory.CreateDbContextAsync();
             // Include is needed, or FilterTags stays empty and the tag chips render blank.
             SliderEntries = await context.SearchPageSliderEntries
-            .Include(se => se.FilterTags)
-            .ToListAsync();
+                .Include(se => se.FilterTags)
+                .ToListAsync();
         }
 
         /// <summary>
